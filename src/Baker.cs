@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class Baker : Prop
+{
+    [ SerializeField ]
+    private AudioClip [] sfxRollingPin;
+
+
+
+    public void PlayRollingPinSound()
+    {
+        PlayRandomSound( sfxRollingPin );
+    }
+}

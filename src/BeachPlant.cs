@@ -1,0 +1,29 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+using BurlyEngine;
+
+public class BeachPlant : Prop
+{
+    [ SerializeField ]
+    private TouchListener   touchListener;
+
+
+
+    protected override void Start()
+    {
+        base.Start();
+
+        touchListener.OnTouch = OnTouch;
+    }
+
+
+
+    private void OnTouch( TouchInfo touch )
+    {
+        if ( !IsAnimating )
+        {
+            PlayAnimation( false );
+        }
+    }
+}
