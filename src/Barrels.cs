@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using BurlyEngine;
+using static BurlyEngine;
 
 public class Barrels : Prop
 {

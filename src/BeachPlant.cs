@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-using BurlyEngine;
+using static BurlyEngine;
 
 public class BeachPlant : Prop
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Steamworks;
-using BurlyEngine;
+using static BurlyEngine;
 
 /// <summary>
 /// Polls the story state every frame once Steam has returned this user's stats. It unlocks any

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SVGImporter;
-using BurlyEngine;
+using static BurlyEngine;
 
 
 /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using SVGImporter;
-using BurlyEngine;
+using static BurlyEngine;
 
 
 /// <summary>

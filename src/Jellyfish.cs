@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using BurlyEngine;
+using static BurlyEngine;
 
 
 /// <summary>

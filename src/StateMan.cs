@@ -7,7 +7,7 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 
-using BurlyEngine;
+using static BurlyEngine;
 
 /// <summary>
 /// Manages the current level and data levels (things that change about a level)

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using BurlyEngine;
+using static BurlyEngine;
 
 /// <summary>
 /// This class will live on the UI cameras between scene loads.

@@ -1,5 +1,5 @@
 using System.Collections;
-using BurlyEngine.Manager;
+using static BurlyEngine;
 using UnityEngine;
 
 
@@ -45,11 +45,11 @@ public class WarpZoneItem : MonoBehaviour
 		// Recorded before input is disabled and the room changes, so the forest arrival is stored
 		// even though this object goes away.
 		if (theForest) {
-			StateManager.SetValue("SjoormEncounter", "arrivedAtForest", true);
+			Manager.StateManager.SetValue("SjoormEncounter", "arrivedAtForest", true);
 		}
 
-		InputManager.DisableInput();
+		Manager.InputManager.DisableInput();
 		yield return StartCoroutine(chicken.Flutter());
-		StateManager.LoadAndActivateRoom(destination);
+		Manager.StateManager.LoadAndActivateRoom(destination);
 	}
 }

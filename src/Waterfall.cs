@@ -1,5 +1,5 @@
 using System.Collections;
-using BurlyEngine.Manager;
+using static BurlyEngine;
 using UnityEngine;
 
 

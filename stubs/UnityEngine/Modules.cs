@@ -1,0 +1,298 @@
+// Stand-in for Unity's input, camera, 2D physics, renderers, audio, animator, resources, application
+// and debug modules: what the game's logic reads works for real; nothing is drawn or heard.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine {
+	public enum KeyCode {
+		None, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		UpArrow = 273, DownArrow, RightArrow, LeftArrow
+	}
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public struct Touch {
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+
+	/// <summary>Input fed by the start's events: a key press is down one frame and up the next; a touch
+	/// also drives the mouse, as Unity simulates the mouse with touches.</summary>
+	public static class Input {
+		static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), held = new HashSet<KeyCode>();
+		static readonly List<KeyCode> pressed = new List<KeyCode>();
+		static Touch? nextTouch, touch;
+		static Vector2 lastMouse;
+		public static Vector3 mousePosition { get; private set; }
+		public static int touchCount { get { return touch.HasValue ? 1 : 0; } }
+		public static Touch GetTouch(int index) { return touch.Value; }
+		public static bool GetKey(KeyCode key) { return held.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
+		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
+		public static bool GetButtonUp(string button) { return GetKeyUp(button == "Pause" ? KeyCode.Escape : KeyCode.Return); }
+		public static bool GetMouseButtonDown(int button) { return touch?.phase == TouchPhase.Began; }
+		public static bool GetMouseButtonUp(int button) { return touch?.phase == TouchPhase.Ended; }
+		public static bool GetMouseButton(int button) { return touch.HasValue && touch.Value.phase != TouchPhase.Ended; }
+		public static float GetAxis(string axis) { return axis == "Mouse X" ? mousePosition.x - lastMouse.x : mousePosition.y - lastMouse.y; }
+
+		/// <summary>Presses the key in the next frame and releases it in the one after.</summary>
+		public static void PressKey(KeyCode key) { pressed.Add(key); }
+		/// <summary>Puts the finger at a screen point, in the given phase, for the next frame.</summary>
+		public static void SetTouch(Vector2 position, TouchPhase phase) {
+			nextTouch = new Touch { position = position, phase = phase, deltaPosition = touch.HasValue ? position - touch.Value.position : Vector2.zero };
+		}
+
+		internal static void BeginFrame() {
+			up.Clear();
+			foreach (KeyCode k in down) { held.Remove(k); up.Add(k); }
+			down.Clear();
+			foreach (KeyCode k in pressed) { down.Add(k); held.Add(k); }
+			pressed.Clear();
+			lastMouse = mousePosition;
+			touch = nextTouch;
+			nextTouch = null;
+			if (touch.HasValue) mousePosition = touch.Value.position;
+		}
+		internal static void Reset() { down.Clear(); up.Clear(); held.Clear(); pressed.Clear(); touch = nextTouch = null; }
+	}
+
+	public static class Screen {
+		public static int width { get { return 1920; } }
+		public static int height { get { return 1080; } }
+	}
+
+	public enum CursorLockMode { None, Locked, Confined }
+	public static class Cursor {
+		public static bool visible = true;
+		public static CursorLockMode lockState;
+	}
+	public static class QualitySettings {
+		public static int antiAliasing;
+		public static int vSyncCount;
+	}
+
+	/// <summary>An orthographic camera: screen points map linearly to the view around its position.</summary>
+	public class Camera : Behaviour {
+		public float orthographicSize = 5;
+		public bool orthographic = true;
+		public RenderTexture targetTexture;
+		public Color backgroundColor;
+		public float aspect { get { return (float)Screen.width / Screen.height; } }
+		public static Camera main { get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera") ?? Object.FindObjectOfType<Camera>(); } }
+		public Vector3 ScreenToWorldPoint(Vector3 p) {
+			Vector3 c = transform.position;
+			float unit = 2 * orthographicSize / Screen.height;
+			return new Vector3(c.x + (p.x - Screen.width / 2f) * unit, c.y + (p.y - Screen.height / 2f) * unit, c.z + p.z);
+		}
+		public Vector3 WorldToScreenPoint(Vector3 p) {
+			Vector3 c = transform.position;
+			float unit = 2 * orthographicSize / Screen.height;
+			return new Vector3((p.x - c.x) / unit + Screen.width / 2f, (p.y - c.y) / unit + Screen.height / 2f, p.z - c.z);
+		}
+		public void Render() { }
+	}
+
+	public class RenderTexture : Object { }
+	public class Material : Object { public Color color = Color.white; }
+	public class Sprite : Object { }
+	public class Font : Object { }
+	public class Mesh : Object { public Bounds bounds; }
+	public class MeshFilter : Component { public Mesh mesh; public Mesh sharedMesh; }
+
+	/// <summary>Keeps colour, bounds and sorting; draws nothing. Bounds are a unit square scaled by the transform.</summary>
+	public class Renderer : Component {
+		public bool enabled = true;
+		public Material material = new Material();
+		public Material sharedMaterial;
+		public int sortingOrder;
+		public string sortingLayerName = "Default";
+		public Bounds bounds { get { Vector3 s = transform.lossyScale; return new Bounds(transform.position, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), 0)); } }
+		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+	}
+	public class MeshRenderer : Renderer { }
+	public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
+
+	public class AudioClip : Object { public float length = 1; }
+	/// <summary>Keeps clip, volume and play state in game time, with no sound.</summary>
+	public class AudioSource : Behaviour {
+		public AudioClip clip;
+		public float volume = 1, pitch = 1, spatialBlend, panStereo;
+		public bool loop, mute, playOnAwake = true;
+		float startedAt = -1;
+		public float time { get { return isPlaying ? (Time.time - startedAt) % Math.Max(clip.length, 0.0001f) : 0; } set { if (isPlaying) startedAt = Time.time - value; } }
+		public bool isPlaying { get { return startedAt >= 0 && clip != null && (loop || Time.time - startedAt < clip.length); } }
+		public void Play() { startedAt = Time.time; }
+		public void PlayOneShot(AudioClip oneShot, float volumeScale = 1) { }
+		public void Stop() { startedAt = -1; }
+		public void Pause() { startedAt = -1; }
+	}
+
+	public class AnimationClip : Object { public float length = 1; }
+	public class RuntimeAnimatorController : Object { public AnimationClip[] animationClips = new AnimationClip[0]; }
+	public struct AnimatorStateInfo {
+		internal int hash;
+		internal float started;
+		public float normalizedTime { get { return Time.time - started; } }
+		public bool IsName(string name) { return hash == Animator.StringToHash(name); }
+		public int shortNameHash { get { return hash; } }
+	}
+	/// <summary>Keeps its parameters; a trigger or SetBool names the state it plays.</summary>
+	public class Animator : Behaviour {
+		readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+		AnimatorStateInfo state;
+		public RuntimeAnimatorController runtimeAnimatorController = new RuntimeAnimatorController();
+		public bool isInitialized { get { return true; } }
+		public static int StringToHash(string name) { return name.GetHashCode(); }
+		public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
+		public void SetBool(int id, bool value) { parameters[id] = value; }
+		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+		public bool GetBool(int id) { return parameters.TryGetValue(id, out object v) && (bool)v; }
+		public void SetFloat(string name, float value) { parameters[StringToHash(name)] = value; }
+		public void SetFloat(int id, float value) { parameters[id] = value; }
+		public float GetFloat(string name) { return parameters.TryGetValue(StringToHash(name), out object v) ? (float)v : 0; }
+		public void SetTrigger(string name) { state = new AnimatorStateInfo { hash = StringToHash(name), started = Time.time }; }
+		public void Play(string name) { SetTrigger(name); }
+		public bool HasState(int layer, int hash) { return true; }
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return state; }
+		public void Rebind() { parameters.Clear(); state = default(AnimatorStateInfo); }
+		public void Update(float deltaTime) { }
+	}
+
+	public class TextAsset : Object {
+		public string text { get; }
+		public TextAsset() : this("") { }
+		public TextAsset(string text) { this.text = text; }
+	}
+	/// <summary>Reads Resources/&lt;path&gt;.&lt;ext&gt; from the build output.</summary>
+	public static class Resources {
+		public static T Load<T>(string path) where T : Object {
+			string dir = Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path) ?? "");
+			string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
+			if (file == null) return null;
+			if (typeof(T) == typeof(TextAsset)) return (T)(Object)new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
+			return null;
+		}
+	}
+
+	public enum SystemLanguage {
+		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese,
+		Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian,
+		Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish,
+		Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+	}
+	public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, Android, IPhonePlayer }
+
+	public static class Application {
+		/// <summary>The save folder: $UNITY_PERSISTENT_DATA_PATH, else ~/.local/share/burly.</summary>
+		public static string persistentDataPath {
+			get {
+				string path = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH")
+					?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "burly");
+				Directory.CreateDirectory(path);
+				return path;
+			}
+		}
+		/// <summary>The device's language: $UNITY_SYSTEM_LANGUAGE (a SystemLanguage name), else English.</summary>
+		public static SystemLanguage systemLanguage {
+			get { return Enum.TryParse(Environment.GetEnvironmentVariable("UNITY_SYSTEM_LANGUAGE"), out SystemLanguage l) ? l : SystemLanguage.English; }
+		}
+		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+		public static bool isMobilePlatform { get { return false; } }
+		public static void OpenURL(string url) { Console.WriteLine("[url] " + url); }
+		public static void Quit() { Player.QuitGame(); }
+	}
+
+	public static class Debug {
+		public static void Log(object message) { Console.WriteLine(message); }
+		public static void LogWarning(object message) { Console.WriteLine("[warning] " + message); }
+		public static void LogError(object message) { Console.Error.WriteLine("[error] " + message); }
+	}
+
+	namespace Analytics {
+		public enum AnalyticsResult { Ok }
+		public static class Analytics {
+			public static AnalyticsResult CustomEvent(string eventName, IDictionary<string, object> data) {
+				Console.WriteLine("[analytics] " + eventName + " " + string.Join(", ", data?.Select(p => p.Key + "=" + p.Value) ?? new string[0]));
+				return AnalyticsResult.Ok;
+			}
+		}
+	}
+
+	public class Collider2D : Behaviour {
+		public bool isTrigger;
+		public Vector2 offset;
+		internal virtual Vector2 Extents { get { return Vector2.zero; } }
+		public Bounds bounds {
+			get {
+				Vector3 s = transform.lossyScale, p = transform.TransformPoint(offset);
+				return new Bounds(new Vector3(p.x, p.y, transform.position.z), new Vector3(Mathf.Abs(s.x) * Extents.x * 2, Mathf.Abs(s.y) * Extents.y * 2, 0));
+			}
+		}
+		public bool OverlapPoint(Vector2 point) { Bounds b = bounds; return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y; }
+	}
+	public class BoxCollider2D : Collider2D {
+		public Vector2 size = Vector2.one;
+		internal override Vector2 Extents { get { return size * 0.5f; } }
+	}
+	public class CircleCollider2D : Collider2D {
+		public float radius = 0.5f;
+		internal override Vector2 Extents { get { return new Vector2(radius, radius); } }
+	}
+	public struct RaycastHit2D {
+		public Collider2D collider { get; internal set; }
+		public Vector2 point { get; internal set; }
+		public Transform transform { get { return collider?.transform; } }
+		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
+	}
+
+	/// <summary>Raycasts against collider bounds, and trigger messages where a trigger's bounds meet another's.</summary>
+	public static class Physics2D {
+		static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+
+		static List<Collider2D> Colliders() {
+			return Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled).ToList();
+		}
+
+		/// <summary>The nearest collider (lowest z, then the latest made) on the ray from the origin.</summary>
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = -1) {
+			float norm = (float)Math.Sqrt(direction.x * direction.x + direction.y * direction.y);
+			Vector2 step = norm == 0 ? Vector2.zero : direction * (1 / norm);
+			float length = Math.Min(distance, 100000f);
+			foreach (Collider2D c in Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0)
+					.OrderBy(c => c.transform.position.z).ThenByDescending(c => c.gameObject.GetInstanceID())) {
+				for (float d = 0; d <= length; d += Math.Max(1f, length / 1000f)) {
+					Vector2 p = origin + step * d;
+					if (c.OverlapPoint(p)) return new RaycastHit2D { collider = c, point = p };
+					if (step == Vector2.zero) break;
+				}
+			}
+			return new RaycastHit2D();
+		}
+
+		internal static void Step() {
+			List<Collider2D> all = Colliders();
+			var now = new HashSet<(Collider2D, Collider2D)>();
+			foreach (Collider2D a in all.Where(c => c.isTrigger))
+				foreach (Collider2D b in all.Where(b => b != a && b.gameObject != a.gameObject && Meet(a.bounds, b.bounds))) {
+					now.Add((a, b));
+					now.Add((b, a));
+				}
+			foreach (var pair in now) Send(pair.Item1, pair.Item2, touching.Contains(pair) ? "OnTriggerStay2D" : "OnTriggerEnter2D");
+			foreach (var pair in touching.Where(p => !now.Contains(p)).ToList()) if (pair.Item1) Send(pair.Item1, pair.Item2, "OnTriggerExit2D");
+			touching.Clear();
+			touching.UnionWith(now);
+		}
+
+		static bool Meet(Bounds a, Bounds b) {
+			return a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y;
+		}
+
+		static void Send(Collider2D to, Collider2D other, string message) {
+			foreach (MonoBehaviour mb in to.gameObject.GetComponents<MonoBehaviour>()) if (mb.enabled) Player.Call(mb, message, other);
+		}
+	}
+}

@@ -1,0 +1,210 @@
+// Stand-in for Unity's scene loading. Scenes are not written: a scene is built from the Room class
+// named by the scene name without spaces (root object room_<Name>), every null serialized reference
+// is filled with a new child object or a blank placeholder, and src/Scenes/<Scene name>.json sets
+// the values a scene would hold (fields, positions, array lengths, extra components).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+
+namespace UnityEngine {
+	public class AsyncOperation : YieldInstruction {
+		internal string sceneName;
+		internal int loadedFrame = -1;
+		public bool allowSceneActivation = true;
+		public bool isDone { get; internal set; }
+		public float progress { get { return isDone ? 1 : loadedFrame >= 0 ? 0.9f : 0; } }
+	}
+
+	/// <summary>Builds objects the way a scene file would hold them.</summary>
+	public static class SceneBuilder {
+		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		public static Type FindType(string name) {
+			return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+				.SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+				.FirstOrDefault(t => t.Name == name && (typeof(Object).IsAssignableFrom(t) || t.IsEnum));
+		}
+
+		static Dictionary<string, JsonElement> Settings(string settingsName) {
+			string file = Path.Combine(AppContext.BaseDirectory, "Scenes", settingsName + ".json");
+			var result = new Dictionary<string, JsonElement>();
+			if (File.Exists(file))
+				foreach (JsonProperty p in JsonDocument.Parse(File.ReadAllText(file)).RootElement.EnumerateObject()) result[p.Name] = p.Value;
+			return result;
+		}
+
+		/// <summary>Builds a scene: the root object carrying the given component, and any other root
+		/// object that the settings name, each filled as a scene holds it; Awake runs once all are built.</summary>
+		public static GameObject Build(string objectName, Type type, string settingsName) {
+			var settings = Settings(settingsName);
+			List<MonoBehaviour> outer = Player.deferred;
+			Player.deferred = new List<MonoBehaviour>();
+			GameObject root = new GameObject(objectName);
+			root.AddComponent(type);
+			Populate(root, objectName, new List<Component>(), settings);
+			foreach (string other in settings.Keys.Where(k => !k.Contains('/') && k != objectName))
+				Populate(new GameObject(other), other, new List<Component>(), settings);
+			List<MonoBehaviour> built = Player.deferred;
+			Player.deferred = outer;
+			Player.WakeDeferred(built);
+			return root;
+		}
+
+		static void Populate(GameObject go, string path, List<Component> chain, Dictionary<string, JsonElement> settings) {
+			settings.TryGetValue(path, out JsonElement own);
+			if (own.ValueKind == JsonValueKind.Object)
+				foreach (JsonProperty p in own.EnumerateObject()) {
+					switch (p.Name) {
+						case "position": go.transform.localPosition = (Vector3)Convert(p.Value, typeof(Vector3)); break;
+						case "scale": go.transform.localScale = (Vector3)Convert(p.Value, typeof(Vector3)); break;
+						case "active": go.SetActive(p.Value.GetBoolean()); break;
+						case "tag": go.tag = p.Value.GetString(); break;
+						default:
+							Type t = FindType(p.Name) ?? throw new ArgumentException("No component " + p.Name + " for " + path);
+							if (go.GetComponent(t) == null) go.AddComponent(t);
+							break;
+					}
+				}
+			foreach (Component c in go.components.ToList()) {
+				if (c is Transform) continue;
+				JsonElement values = own.ValueKind == JsonValueKind.Object && own.TryGetProperty(c.GetType().Name, out JsonElement v) ? v : default;
+				Fill(c, c, go, path, chain.Append(c).ToList(), values, settings);
+			}
+		}
+
+		static IEnumerable<FieldInfo> Serialized(Type type) {
+			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(Fields))
+					if (!f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
+						yield return f;
+		}
+
+		static void Fill(object target, Component owner, GameObject go, string path, List<Component> chain, JsonElement values, Dictionary<string, JsonElement> settings) {
+			foreach (FieldInfo f in Serialized(target.GetType())) {
+				JsonElement given = values.ValueKind == JsonValueKind.Object && values.TryGetProperty(f.Name, out JsonElement g) ? g : default;
+				Type ft = f.FieldType;
+				if (IsReference(ft)) {
+					if (f.GetValue(target) as Object == null) f.SetValue(target, Reference(ft, f.Name, given, go, path, chain, settings));
+				} else if (ft.IsArray && IsReference(ft.GetElementType())) {
+					Type et = ft.GetElementType();
+					if (given.ValueKind == JsonValueKind.Undefined && f.GetValue(target) != null) continue;
+					int n = given.ValueKind == JsonValueKind.Number ? given.GetInt32() : given.ValueKind == JsonValueKind.Array ? given.GetArrayLength() : 0;
+					Array a = Array.CreateInstance(et, n);
+					for (int i = 0; i < n; i++)
+						a.SetValue(Reference(et, f.Name + i, given.ValueKind == JsonValueKind.Array ? given[i] : default, go, path, chain, settings), i);
+					f.SetValue(target, a);
+				} else if (given.ValueKind != JsonValueKind.Undefined) {
+					f.SetValue(target, Convert(given, ft));
+				} else if (f.GetValue(target) == null) {
+					if (ft == typeof(string)) f.SetValue(target, "");
+					else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+					else if (ft == typeof(AnimationCurve)) f.SetValue(target, new AnimationCurve());
+					else if (ft.IsClass && ft.IsSerializable && ft.GetConstructor(Type.EmptyTypes) != null) {
+						object inner = Activator.CreateInstance(ft);
+						Fill(inner, owner, go, path, chain, default, settings);
+						f.SetValue(target, inner);
+					}
+				}
+			}
+		}
+
+		static bool IsReference(Type t) { return typeof(Object).IsAssignableFrom(t); }
+
+		static Object Reference(Type type, string name, JsonElement given, GameObject go, string path, List<Component> chain, Dictionary<string, JsonElement> settings) {
+			if (given.ValueKind == JsonValueKind.String && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+				return type == typeof(TextAsset) ? Resources.Load<TextAsset>(given.GetString()) : Placeholder(type, given.GetString());
+			if (given.ValueKind == JsonValueKind.String) type = FindType(given.GetString()) ?? type;
+			if (typeof(Component).IsAssignableFrom(type)) {
+				Component above = chain.FirstOrDefault(c => type.IsInstanceOfType(c));
+				if (above != null) return above;
+			} else if (type != typeof(GameObject)) return Placeholder(type, name);
+			GameObject child = new GameObject(name);
+			child.transform.SetParent(go.transform, false);
+			Component made = type == typeof(GameObject) ? null : child.GetComponent(type) ?? child.AddComponent(type);
+			Populate(child, path + "/" + name, made == null ? chain : chain.Append(made).ToList(), settings);
+			return made ?? (Object)child;
+		}
+
+		static Object Placeholder(Type type, string name) {
+			Object asset = (Object)Activator.CreateInstance(type, true);
+			asset.name = name;
+			return asset;
+		}
+
+		static object Convert(JsonElement e, Type t) {
+			if (t == typeof(bool)) return e.GetBoolean();
+			if (t == typeof(int)) return e.GetInt32();
+			if (t == typeof(float)) return e.GetSingle();
+			if (t == typeof(string)) return e.GetString();
+			if (t.IsEnum) return Enum.Parse(t, e.GetString());
+			float[] n = e.ValueKind == JsonValueKind.Array && e.EnumerateArray().All(x => x.ValueKind == JsonValueKind.Number)
+				? e.EnumerateArray().Select(x => x.GetSingle()).ToArray() : null;
+			if (t == typeof(Vector2)) return new Vector2(n[0], n[1]);
+			if (t == typeof(Vector3)) return new Vector3(n[0], n[1], n.Length > 2 ? n[2] : 0);
+			if (t == typeof(Color)) return new Color(n[0], n[1], n[2], n.Length > 3 ? n[3] : 1);
+			if (t == typeof(AnimationCurve))
+				return new AnimationCurve(e.EnumerateArray().Select(k => k.GetArrayLength() < 4 ? new Keyframe(k[0].GetSingle(), k[1].GetSingle())
+					: new Keyframe(k[0].GetSingle(), k[1].GetSingle(), k[2].GetSingle(), k[3].GetSingle())).ToArray());
+			if (t.IsArray) {
+				Array a = Array.CreateInstance(t.GetElementType(), e.GetArrayLength());
+				for (int i = 0; i < a.Length; i++) a.SetValue(Convert(e[i], t.GetElementType()), i);
+				return a;
+			}
+			throw new ArgumentException("Scene settings can't set a " + t.Name);
+		}
+	}
+
+	namespace SceneManagement {
+		public struct Scene {
+			public string name { get; internal set; }
+			public bool IsValid() { return name != null; }
+		}
+		public enum LoadSceneMode { Single, Additive }
+
+		public static class SceneManager {
+			static readonly List<AsyncOperation> loading = new List<AsyncOperation>();
+			static Scene active;
+
+			public static Scene GetActiveScene() { return active; }
+			public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName); }
+			public static AsyncOperation LoadSceneAsync(string sceneName) {
+				if (RoomType(sceneName) == null) {
+					Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
+					return null;
+				}
+				AsyncOperation op = new AsyncOperation { sceneName = sceneName };
+				loading.Add(op);
+				return op;
+			}
+
+			static Type RoomType(string sceneName) { return SceneBuilder.FindType(sceneName.Replace(" ", "")); }
+
+			/// <summary>Each frame: a requested scene is loaded by the next frame and replaces the active
+			/// one once its activation is allowed.</summary>
+			internal static void Progress() {
+				foreach (AsyncOperation op in loading.ToList()) {
+					if (op.loadedFrame < 0) { op.loadedFrame = Time.frameCount; continue; }
+					if (!op.allowSceneActivation) continue;
+					loading.Remove(op);
+					Activate(op.sceneName);
+					op.isDone = true;
+				}
+			}
+
+			static void Activate(string sceneName) {
+				foreach (GameObject go in Player.AllObjects().Where(o => o.transform.parent == null && !o.persistent)) Player.DestroyNow(go);
+				active = new Scene { name = sceneName };
+				Console.WriteLine("[scene] " + sceneName);
+				Type room = RoomType(sceneName);
+				SceneBuilder.Build("room_" + room.Name, room, sceneName);
+			}
+
+			internal static void Reset() { loading.Clear(); active = default(Scene); }
+		}
+	}
+}
