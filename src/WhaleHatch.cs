@@ -222,7 +222,7 @@ public class WhaleHatch : Room
 	{
 		inputMan.DisableInput();
 
-		StartCoroutine(mxMan.CrossFade(mxWhaleHatch, mxWhaleInterior, mxMan.DefaultVolume, loop:true, fadeTo:2.0f));
+		StartCoroutine(mxMan.CrossFade(mxWhaleHatch, mxWhaleInterior, mxMan.DefaultVolume, Loop:true, FadeTime:2.0f));
 		yield return StartCoroutine(hatch.Open());
 
 		// Same staggering as on entry, with longer gaps, and the last walk is awaited before the

@@ -11,6 +11,7 @@ namespace UnityEngine {
 		public static Vector2 left => new Vector2(-1f, 0f);
 		public static Vector2 right => new Vector2(1f, 0f);
 		public float magnitude => MathF.Sqrt(x * x + y * y);
+		public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? new Vector2(x / m, y / m) : zero; } }
 		public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 		/// Steps from current toward target by at most maxDelta, landing on it when within reach.
@@ -129,6 +130,7 @@ namespace UnityEngine {
 		public const float Infinity = float.PositiveInfinity;
 		public const float Rad2Deg = 57.29578f;
 		public static float Abs(float f) => MathF.Abs(f);
+		public static float Max(params float[] values) => System.Linq.Enumerable.Max(values);
 		public static int Abs(int i) => Math.Abs(i);
 		/// True when a and b differ by less than a millionth of the larger, or by a few float epsilons near zero.
 		public static bool Approximately(float a, float b) => MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), float.Epsilon * 8f);

@@ -116,19 +116,23 @@ namespace UnityEngine {
 	public class MeshRenderer : Renderer { }
 	public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
 
+	public static class AudioSettings {
+		public static double dspTime { get { return Time.time; } }
+	}
 	public class AudioClip : Object { public float length = 1; }
 	/// <summary>Keeps clip, volume and play state in game time, with no sound.</summary>
 	public class AudioSource : Behaviour {
 		public AudioClip clip;
 		public float volume = 1, pitch = 1, spatialBlend, panStereo;
 		public bool loop, mute, playOnAwake = true;
-		float startedAt = -1;
+		float startedAt = -1, pausedAt = -1;
 		public float time { get { return isPlaying ? (Time.time - startedAt) % Math.Max(clip.length, 0.0001f) : 0; } set { if (isPlaying) startedAt = Time.time - value; } }
-		public bool isPlaying { get { return startedAt >= 0 && clip != null && (loop || Time.time - startedAt < clip.length); } }
-		public void Play() { startedAt = Time.time; }
-		public void PlayOneShot(AudioClip oneShot, float volumeScale = 1) { }
-		public void Stop() { startedAt = -1; }
-		public void Pause() { startedAt = -1; }
+		public bool isPlaying { get { return startedAt >= 0 && Time.time >= startedAt && clip != null && (loop || Time.time - startedAt < clip.length); } }
+		public void Play() { startedAt = Time.time; pausedAt = -1; }
+		public void PlayScheduled(double time) { Play(); startedAt += (float)(time - AudioSettings.dspTime); }
+		public void Stop() { startedAt = pausedAt = -1; }
+		public void Pause() { if (isPlaying) { pausedAt = Time.time - startedAt; startedAt = -1; } }
+		public void UnPause() { if (pausedAt >= 0) { startedAt = Time.time - pausedAt; pausedAt = -1; } }
 	}
 
 	public class AnimationClip : Object { public float length = 1; }
@@ -154,8 +158,9 @@ namespace UnityEngine {
 		public void SetFloat(string name, float value) { parameters[StringToHash(name)] = value; }
 		public void SetFloat(int id, float value) { parameters[id] = value; }
 		public float GetFloat(string name) { return parameters.TryGetValue(StringToHash(name), out object v) ? (float)v : 0; }
-		public void SetTrigger(string name) { state = new AnimatorStateInfo { hash = StringToHash(name), started = Time.time }; }
-		public void Play(string name) { SetTrigger(name); }
+		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+		public void SetTrigger(int id) { state = new AnimatorStateInfo { hash = id, started = Time.time }; }
+		public void Play(string name, int layer = -1, float normalizedTime = 0) { SetTrigger(name); }
 		public bool HasState(int layer, int hash) { return true; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return state; }
 		public void Rebind() { parameters.Clear(); state = default(AnimatorStateInfo); }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's scene loading. Scenes are not written: a scene is built from the Room class
-// named by the scene name without spaces (root object room_<Name>), every null serialized reference
+// named by the scene name without spaces (root object room_<Name>) and the other root objects its
+// settings name, every null serialized reference
 // is filled with a new child object or a blank placeholder, and src/Scenes/<Scene name>.json sets
 // the values a scene would hold (fields, positions, array lengths, extra components).
 using System;
@@ -29,8 +30,10 @@ namespace UnityEngine {
 				.FirstOrDefault(t => t.Name == name && (typeof(Object).IsAssignableFrom(t) || t.IsEnum));
 		}
 
+		internal static string SettingsFile(string settingsName) { return Path.Combine(AppContext.BaseDirectory, "Scenes", settingsName + ".json"); }
+
 		static Dictionary<string, JsonElement> Settings(string settingsName) {
-			string file = Path.Combine(AppContext.BaseDirectory, "Scenes", settingsName + ".json");
+			string file = SettingsFile(settingsName);
 			var result = new Dictionary<string, JsonElement>();
 			if (File.Exists(file))
 				foreach (JsonProperty p in JsonDocument.Parse(File.ReadAllText(file)).RootElement.EnumerateObject()) result[p.Name] = p.Value;
@@ -44,7 +47,7 @@ namespace UnityEngine {
 			List<MonoBehaviour> outer = Player.deferred;
 			Player.deferred = new List<MonoBehaviour>();
 			GameObject root = new GameObject(objectName);
-			root.AddComponent(type);
+			if (type != null) root.AddComponent(type);
 			Populate(root, objectName, new List<Component>(), settings);
 			foreach (string other in settings.Keys.Where(k => !k.Contains('/') && k != objectName))
 				Populate(new GameObject(other), other, new List<Component>(), settings);
@@ -73,6 +76,14 @@ namespace UnityEngine {
 				if (c is Transform) continue;
 				JsonElement values = own.ValueKind == JsonValueKind.Object && own.TryGetProperty(c.GetType().Name, out JsonElement v) ? v : default;
 				Fill(c, c, go, path, chain.Append(c).ToList(), values, settings);
+			}
+			// Objects that the settings place under this one and that no field made
+			foreach (string key in settings.Keys.Where(k => k.StartsWith(path + "/") && !k.Substring(path.Length + 1).Contains('/')).ToList()) {
+				string childName = key.Substring(path.Length + 1);
+				if (go.transform.Find(childName) != null) continue;
+				GameObject child = new GameObject(childName);
+				child.transform.SetParent(go.transform, false);
+				Populate(child, key, chain, settings);
 			}
 		}
 
@@ -173,7 +184,7 @@ namespace UnityEngine {
 			public static Scene GetActiveScene() { return active; }
 			public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName); }
 			public static AsyncOperation LoadSceneAsync(string sceneName) {
-				if (RoomType(sceneName) == null) {
+				if (RoomType(sceneName) == null && !File.Exists(SceneBuilder.SettingsFile(sceneName))) {
 					Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
 					return null;
 				}
@@ -201,7 +212,7 @@ namespace UnityEngine {
 				active = new Scene { name = sceneName };
 				Console.WriteLine("[scene] " + sceneName);
 				Type room = RoomType(sceneName);
-				SceneBuilder.Build("room_" + room.Name, room, sceneName);
+				SceneBuilder.Build("room_" + sceneName.Replace(" ", ""), room, sceneName);
 			}
 
 			internal static void Reset() { loading.Clear(); active = default(Scene); }
