@@ -19,8 +19,8 @@ public static class Start {
 	}
 
 	/// <summary>Builds the engine object and loads the first scene, as pressing Play on it would.</summary>
-	public static void Boot(string scene) {
-		SceneBuilder.Build("BurlyEngine", typeof(BurlyEngine), "Engine");
+	public static void Boot(string scene, string engineSettings = "Engine") {
+		SceneBuilder.Build("BurlyEngine", typeof(BurlyEngine), engineSettings);
 		SceneManager.LoadScene(scene);
 		Player.Frame();
 		Player.Frame();

@@ -3,6 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Receives the touches InputMan finds on this object's collider and passes them to OnTouch.
 /// </summary>
+[RequireComponent(typeof(BoxCollider2D))]
 public class TouchListener : MonoBehaviour {
 	public delegate void TouchEvent(TouchInfo touch);
 

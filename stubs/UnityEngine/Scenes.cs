@@ -23,6 +23,7 @@ namespace UnityEngine {
 	/// <summary>Builds objects the way a scene file would hold them.</summary>
 	public static class SceneBuilder {
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+		static readonly List<Action> links = new List<Action>(); // references to objects of the scene, set once all are built
 
 		public static Type FindType(string name) {
 			return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
@@ -46,11 +47,19 @@ namespace UnityEngine {
 			var settings = Settings(settingsName);
 			List<MonoBehaviour> outer = Player.deferred;
 			Player.deferred = new List<MonoBehaviour>();
-			GameObject root = new GameObject(objectName);
-			if (type != null) root.AddComponent(type);
-			Populate(root, objectName, new List<Component>(), settings);
-			foreach (string other in settings.Keys.Where(k => !k.Contains('/') && k != objectName))
-				Populate(new GameObject(other), other, new List<Component>(), settings);
+			GameObject root = null;
+			// Root objects are made in the order the settings list them (the main one first if unlisted),
+			// which is the order their Awake and Start run in.
+			foreach (string name in settings.Keys.Where(k => !k.Contains('/')).Prepend(objectName).Distinct().OrderBy(k => k == objectName && !settings.ContainsKey(k) ? -1 : settings.Keys.ToList().IndexOf(k))) {
+				GameObject go = new GameObject(name);
+				if (name == objectName) {
+					root = go;
+					if (type != null) go.AddComponent(type);
+				}
+				Populate(go, name, new List<Component>(), settings);
+			}
+			foreach (Action link in links) link();
+			links.Clear();
 			List<MonoBehaviour> built = Player.deferred;
 			Player.deferred = outer;
 			Player.WakeDeferred(built);
@@ -66,6 +75,7 @@ namespace UnityEngine {
 						case "scale": go.transform.localScale = (Vector3)Convert(p.Value, typeof(Vector3)); break;
 						case "active": go.SetActive(p.Value.GetBoolean()); break;
 						case "tag": go.tag = p.Value.GetString(); break;
+						case "layer": go.layer = p.Value.GetInt32(); break;
 						default:
 							Type t = FindType(p.Name) ?? throw new ArgumentException("No component " + p.Name + " for " + path);
 							if (go.GetComponent(t) == null) go.AddComponent(t);
@@ -99,15 +109,28 @@ namespace UnityEngine {
 				JsonElement given = values.ValueKind == JsonValueKind.Object && values.TryGetProperty(f.Name, out JsonElement g) ? g : default;
 				Type ft = f.FieldType;
 				if (IsReference(ft)) {
-					if (f.GetValue(target) as Object == null) f.SetValue(target, Reference(ft, f.Name, given, go, path, chain, settings));
+					if (IsPath(given, ft)) links.Add(() => f.SetValue(target, Resolve(ft, given.GetString())));
+					else if (f.GetValue(target) as Object == null) f.SetValue(target, Reference(ft, f.Name, given, go, path, chain, settings));
 				} else if (ft.IsArray && IsReference(ft.GetElementType())) {
 					Type et = ft.GetElementType();
 					if (given.ValueKind == JsonValueKind.Undefined && f.GetValue(target) != null) continue;
 					int n = given.ValueKind == JsonValueKind.Number ? given.GetInt32() : given.ValueKind == JsonValueKind.Array ? given.GetArrayLength() : 0;
 					Array a = Array.CreateInstance(et, n);
-					for (int i = 0; i < n; i++)
-						a.SetValue(Reference(et, f.Name + i, given.ValueKind == JsonValueKind.Array ? given[i] : default, go, path, chain, settings), i);
+					for (int i = 0; i < n; i++) {
+						JsonElement item = given.ValueKind == JsonValueKind.Array ? given[i] : default;
+						int index = i;
+						if (IsPath(item, et)) links.Add(() => a.SetValue(Resolve(et, item.GetString()), index));
+						else a.SetValue(Reference(et, f.Name + i, item, go, path, chain, settings), i);
+					}
 					f.SetValue(target, a);
+				} else if (given.ValueKind == JsonValueKind.String && IsEvent(ft)) {
+					object evt = f.GetValue(target) ?? Activator.CreateInstance(ft);
+					f.SetValue(target, evt);
+					links.Add(() => Listen(evt, given.GetString()));
+				} else if (IsPlainClass(ft)) {
+					object inner = f.GetValue(target) ?? Activator.CreateInstance(ft);
+					Fill(inner, owner, go, path, chain, given, settings);
+					f.SetValue(target, inner);
 				} else if (given.ValueKind != JsonValueKind.Undefined) {
 					f.SetValue(target, Convert(given, ft));
 				} else if (f.GetValue(target) == null) {
@@ -115,23 +138,51 @@ namespace UnityEngine {
 					else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
 					else if (ft == typeof(AnimationCurve)) f.SetValue(target, new AnimationCurve());
-					else if (ft.IsClass && ft.IsSerializable && ft.GetConstructor(Type.EmptyTypes) != null) {
-						object inner = Activator.CreateInstance(ft);
-						Fill(inner, owner, go, path, chain, default, settings);
-						f.SetValue(target, inner);
-					}
 				}
 			}
 		}
 
+		static bool IsEvent(Type t) {
+			for (; t != null; t = t.BaseType) if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Events.UnityEvent<>)) return true;
+			return false;
+		}
+
+		/// <summary>Adds the listener a scene wires to an event: "object path:Method", the method of the
+		/// first component there that takes the event's argument.</summary>
+		static void Listen(object evt, string wiring) {
+			string[] parts = wiring.Split(':');
+			MethodInfo add = evt.GetType().GetMethod("AddListener");
+			Type action = add.GetParameters()[0].ParameterType;
+			foreach (Component c in Resolve(typeof(GameObject), parts[0]) is GameObject go ? go.GetComponents<Component>() : new Component[0]) {
+				MethodInfo m = c.GetType().GetMethod(parts[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, action.GetGenericArguments(), null);
+				if (m != null) { add.Invoke(evt, new object[] { Delegate.CreateDelegate(action, c, m) }); return; }
+			}
+			throw new ArgumentException("Scene settings name no method " + wiring);
+		}
+
+		/// <summary>A serializable class of the game's that a scene keeps inside a component.</summary>
+		static bool IsPlainClass(Type t) {
+			return t.IsClass && t.IsSerializable && !t.IsArray && t != typeof(string) && !t.IsGenericType && t.GetConstructor(Type.EmptyTypes) != null;
+		}
+
 		static bool IsReference(Type t) { return typeof(Object).IsAssignableFrom(t); }
+
+		/// <summary>A string that names no class is the path of an object of the scene to refer to.</summary>
+		static bool IsPath(JsonElement given, Type type) {
+			return (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)) && given.ValueKind == JsonValueKind.String && FindType(given.GetString()) == null;
+		}
+
+		static Object Resolve(Type type, string path) {
+			GameObject found = Player.Find(path) ?? throw new ArgumentException("Scene settings name no object " + path);
+			return type == typeof(GameObject) ? found : found.GetComponent(type);
+		}
 
 		static Object Reference(Type type, string name, JsonElement given, GameObject go, string path, List<Component> chain, Dictionary<string, JsonElement> settings) {
 			if (given.ValueKind == JsonValueKind.String && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
 				return type == typeof(TextAsset) ? Resources.Load<TextAsset>(given.GetString()) : Placeholder(type, given.GetString());
 			if (given.ValueKind == JsonValueKind.String) type = FindType(given.GetString()) ?? type;
 			if (typeof(Component).IsAssignableFrom(type)) {
-				Component above = chain.FirstOrDefault(c => type.IsInstanceOfType(c));
+				Component above = chain.FirstOrDefault(c => c.GetType() == type);
 				if (above != null) return above;
 			} else if (type != typeof(GameObject)) return Placeholder(type, name);
 			GameObject child = new GameObject(name);
@@ -161,6 +212,16 @@ namespace UnityEngine {
 			if (t == typeof(AnimationCurve))
 				return new AnimationCurve(e.EnumerateArray().Select(k => k.GetArrayLength() < 4 ? new Keyframe(k[0].GetSingle(), k[1].GetSingle())
 					: new Keyframe(k[0].GetSingle(), k[1].GetSingle(), k[2].GetSingle(), k[3].GetSingle())).ToArray());
+			if (t.IsClass && e.ValueKind == JsonValueKind.Object) {
+				object o = Activator.CreateInstance(t);
+				foreach (FieldInfo f in Serialized(t)) if (e.TryGetProperty(f.Name, out JsonElement v)) f.SetValue(o, Convert(v, f.FieldType));
+				return o;
+			}
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) {
+				var list = (System.Collections.IList)Activator.CreateInstance(t);
+				foreach (JsonElement item in e.EnumerateArray()) list.Add(Convert(item, t.GetGenericArguments()[0]));
+				return list;
+			}
 			if (t.IsArray) {
 				Array a = Array.CreateInstance(t.GetElementType(), e.GetArrayLength());
 				for (int i = 0; i < a.Length; i++) a.SetValue(Convert(e[i], t.GetElementType()), i);
@@ -182,7 +243,11 @@ namespace UnityEngine {
 			static Scene active;
 
 			public static Scene GetActiveScene() { return active; }
-			public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName); }
+			/// <summary>The scene replaces the active one at the start of the next frame.</summary>
+			public static void LoadScene(string sceneName) {
+				AsyncOperation op = LoadSceneAsync(sceneName);
+				if (op != null) op.loadedFrame = Time.frameCount;
+			}
 			public static AsyncOperation LoadSceneAsync(string sceneName) {
 				if (RoomType(sceneName) == null && !File.Exists(SceneBuilder.SettingsFile(sceneName))) {
 					Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
