@@ -40,7 +40,8 @@ public static class Start {
 				break;
 			case "tap":
 				GameObject target = GameObject.Find(rest) ?? throw new ArgumentException("No object " + rest);
-				Vector2 at = Camera.main.WorldToScreenPoint(target.transform.position);
+				Camera view = target.transform.root.GetComponent<Camera>() ?? Camera.main; // UI objects are seen through the UI's camera
+				Vector2 at = view.WorldToScreenPoint(target.transform.position);
 				Touch(at, at, 0);
 				break;
 			case "drag":

@@ -1,6 +1,5 @@
 using System.Collections;
-using BurlyEngine.Manager;
-using BurlyEngine.UI;
+using static BurlyEngine;
 using UnityEngine;
 
 

@@ -149,9 +149,19 @@ namespace UnityEngine {
 			Quit = true;
 		}
 
-		/// <summary>Removes every object, for a fresh start (tests).</summary>
+		/// <summary>Removes every object and sets the game's static fields back, as a new launch would (tests).</summary>
 		public static void Reset() {
 			foreach (GameObject go in objects.ToList()) if (go.transform.parent == null) DestroyNow(go);
+			foreach (Type t in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name == "Assembly-CSharp").SelectMany(a => a.GetTypes()).Where(t => !t.IsGenericTypeDefinition)) {
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+				if (t.TypeInitializer == null) continue;
+				var init = new System.Reflection.Emit.DynamicMethod("init", null, Type.EmptyTypes, t.Module, true);
+				var il = init.GetILGenerator();
+				il.Emit(System.Reflection.Emit.OpCodes.Call, t.TypeInitializer);
+				il.Emit(System.Reflection.Emit.OpCodes.Ret);
+				init.Invoke(null, null);
+			}
 			objects.Clear(); doomed.Clear(); Errors.Clear(); Quit = false; deferred = null;
 			Time.Reset(); Input.Reset(); SceneManagement.SceneManager.Reset();
 		}

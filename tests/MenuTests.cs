@@ -1,0 +1,82 @@
+using System.IO;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Job 2 (main menu), job 4 (language), job 5 (pause menu), job 6 (dialogue).</summary>
+public class MenuTests {
+	[Fact]
+	public void EscapePausesTimeAndResumeRestoresIt() {
+		using (Play play = new Play()) {
+			play.Do("wait 1", "key Escape", "wait 2");
+			Assert.True(PauseMenu.Active);
+			Assert.Equal(0f, Time.timeScale);
+			play.Do("tap UI/PauseMenu/resumeButton", "wait 2");
+			Assert.False(PauseMenu.Active);
+			Assert.Equal(1f, Time.timeScale);
+		}
+	}
+
+	[Fact]
+	public void ResetAsksFirstAndOnYesClearsTheGameAndGoesToTheMainMenu() {
+		using (Play play = new Play()) {
+			Play.State.GameStarted();
+			Play.State.HasVisitedPath("udrostRaft");
+			play.Do("wait 1", "key Escape", "wait 2", "tap UI/PauseMenu/resetButton", "wait 3", "tap UI/PauseMenu/noButton", "wait 2");
+			Assert.True(Play.State.GameInProgress); // no keeps the game
+			play.Do("tap UI/PauseMenu/resetButton", "wait 3", "tap UI/PauseMenu/yesButton", "wait 3");
+			Assert.False(Play.State.GameInProgress);
+			Assert.False((bool)Play.State.VisitedPaths["udrostRaft"]);
+			Assert.Equal("Main Menu", Play.Scene);
+			Assert.False(PauseMenu.Active);
+		}
+	}
+
+	[Fact]
+	public void ExitQuitsAndSaves() {
+		using (Play play = new Play()) {
+			Play.State.HasVisitedPath("sealsSurface");
+			File.Delete(Path.Combine(play.SaveFolder, "burlySave.burly"));
+			play.Do("key Escape", "wait 2", "tap UI/PauseMenu/exitButton");
+			Assert.True(Player.Quit);
+			Assert.True(File.Exists(Path.Combine(play.SaveFolder, "burlySave.burly")));
+		}
+	}
+
+	[Fact]
+	public void FirstStartTakesTheDeviceLanguageAndAChosenOneIsKept() {
+		using (Play play = new Play(language: "German")) {
+			Assert.Equal("DE", BurlyEngine.Manager.LanguageCode);
+			play.Do("key Escape", "wait 2");
+			GameObject.Find("UI/PauseMenu/languageDropdown").GetComponent<TMP_Dropdown>().value = 4;
+			Assert.Equal("FR", Play.State.GameSettings["currentLanguage"]);
+			Assert.Equal("PAUS_0001", GameObject.Find("UI/PauseMenu/resumeLabel").GetComponent<TextProp>().TextMesh.text); // EN where French has no file
+			play.Restart();
+			Assert.Equal("FR", BurlyEngine.Manager.LanguageCode);
+		}
+	}
+
+	[Fact]
+	public void DialogueTypesTheLineAndWaitsForATouch() {
+		using (Play play = new Play()) {
+			DXMan dx = DXMan.Manager;
+			dx.LoadDXFile("PauseMenu");
+			bool said = false;
+			dx.StartCoroutine(Say(dx, "PAUS_0002", () => said = true));
+			play.Do("wait 3");
+			Assert.Equal("PAUS_0002", GameObject.Find("UI/DXMan/textMesh").GetComponent<TextMeshPro>().text);
+			Assert.False(said);
+			play.Do("key Space", "wait 2");
+			Assert.True(said);
+			dx.StartCoroutine(dx.Say("NO_SUCH_LINE")); // the code has no check: the coroutine fails, the game goes on
+			play.Do("wait 1");
+			Assert.IsType<System.NullReferenceException>(Assert.Single(Player.Errors));
+			Player.Errors.Clear();
+		}
+	}
+
+	static System.Collections.IEnumerator Say(DXMan dx, string code, System.Action done) {
+		yield return dx.StartCoroutine(dx.Say(code));
+		done();
+	}
+}
