@@ -53,7 +53,7 @@ namespace UnityEngine {
 
 	public sealed class GameObject : Object {
 		internal readonly List<Component> components = new List<Component>();
-		internal bool persistent;
+		internal bool persistent, prefab;
 		bool activeSelfValue = true;
 		public string tag = "Untagged";
 		public int layer;

@@ -192,6 +192,7 @@ namespace UnityEngine {
 			deferred = new List<MonoBehaviour>();
 			GameObject copy = CopyObject(original, map);
 			copy.name = original.name + "(Clone)";
+			if (original.prefab) copy.SetActive(true);
 			foreach (var pair in map) {
 				if (!(pair.Key is Component src) || src is Transform) continue;
 				for (Type t = src.GetType(); t != null && t != typeof(Component); t = t.BaseType)

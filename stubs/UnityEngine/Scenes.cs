@@ -187,6 +187,9 @@ namespace UnityEngine {
 			} else if (type != typeof(GameObject)) return Placeholder(type, name);
 			GameObject child = new GameObject(name);
 			child.transform.SetParent(go.transform, false);
+			// A field named ...Prefab holds an asset to copy, not an object of the scene: it stays asleep
+			child.prefab = name.EndsWith("Prefab");
+			if (child.prefab) child.SetActive(false);
 			Component made = type == typeof(GameObject) ? null : child.GetComponent(type) ?? child.AddComponent(type);
 			Populate(child, path + "/" + name, made == null ? chain : chain.Append(made).ToList(), settings);
 			return made ?? (Object)child;
