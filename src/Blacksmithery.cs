@@ -359,7 +359,7 @@ public class Blacksmithery : Room
         yield return StartCoroutine(blacksmith.PauseAtRestFrame());
 
         // Make angry noise
-        StartCoroutine(dxMan.Say(blacksmitheryNarrativeDX[4], withAngry:true));
+        StartCoroutine(dxMan.Say(blacksmitheryNarrativeDX[4]));
         // WaitForPause lets the grunt land inside the angry line instead of after it.
         yield return StartCoroutine(dxMan.WaitForPause());
 
@@ -395,7 +395,7 @@ public class Blacksmithery : Room
         
         yield return StartCoroutine(EnterNarrative());
 
-        yield return StartCoroutine(dxMan.Say("BLRP_0001", withAngry:true));
+        yield return StartCoroutine(dxMan.Say("BLRP_0001"));
 
         yield return StartCoroutine(ExitNarrative());
 
@@ -423,7 +423,7 @@ public class Blacksmithery : Room
 ///         Turn blacksmith to face tongs
         yield return StartCoroutine(blacksmith.TurnLeft());
         
-        yield return StartCoroutine(dxMan.Say("BLKR_0001", withAngry:true));
+        yield return StartCoroutine(dxMan.Say("BLKR_0001"));
         
         // Record blacksmith played narrative
         roomState["talkedToBlacksmithReplay"] = true;

@@ -121,10 +121,10 @@ public class BurlyObject : MonoBehaviour {
 	public float LocalXScale { get { return transform.localScale.x; } set { LocalScale2D = new Vector2(value, LocalYScale); } }
 	public float LocalYScale { get { return transform.localScale.y; } set { LocalScale2D = new Vector2(LocalXScale, value); } }
 
-	// Euler angles in world space; the 2D angles are about z, from -180 to 180
+	// Euler angles in world space; the world 2D angle is about z from 0 to 360, the local one from -180 to 180
 	public Vector3 Rotation { get { return transform.eulerAngles; } set { transform.eulerAngles = value; } }
 	public float Rotation2D {
-		get { return SignedAngle(transform.eulerAngles.z); }
+		get { return transform.eulerAngles.z; }
 		set { Rotation = new Vector3(Rotation.x, Rotation.y, value); }
 	}
 	public float LocalRotation2D {

@@ -87,7 +87,7 @@ public class LeviathanEncounter : Room {
 
         burlyMen.SetParent(throwingTree);
         burlyMen.SetPositions(burlyMenTreeWaypoints, skipFacing:true);
-        burlyMen.LeftBurlyMan.FaceDirection(Actor.Facing.Left, skipAnimation:true);
+        burlyMen.LeftBurlyMan.FaceDirection(Actor.Facing.Left, playTurnAnimIfPossible:false);
         burlyMen.SetAnimatorBool("IsSilhouette", true);
         steadyBeard.SetColor(sunsetSilhouetteColor);
         braveBeard.SetColor(sunsetSilhouetteColor);
@@ -138,7 +138,7 @@ public class LeviathanEncounter : Room {
             } else {
                 SetCaveMask();
                 jaws.Show();
-                hastyBeard.FaceDirection(Actor.Facing.Left, skipAnimation:true);
+                hastyBeard.FaceDirection(Actor.Facing.Left, playTurnAnimIfPossible:false);
                 burlyMen.ReverseAnimation();
                 mxMan.Play(mxLeviathanLoop, true);
                 StartCoroutine(ieJawControl);
@@ -484,7 +484,7 @@ public class LeviathanEncounter : Room {
         yield return StartCoroutine(jaws.RotateBy(-45f, 1f, burlyCurves.EaseIn));
 
         jaws.PlaySnappingSound();
-        hastyBeard.FaceDirection(Actor.Facing.Left, skipAnimation:true);
+        hastyBeard.FaceDirection(Actor.Facing.Left, playTurnAnimIfPossible:false);
         burlyMen.ReverseAnimation();
         StartCoroutine(braveBeard.WalkTo(braveBeard.X + 70, 0.5f));
         StartCoroutine(hastyBeard.WalkTo(hastyBeard.X + 50, 0.5f));
@@ -514,9 +514,9 @@ public class LeviathanEncounter : Room {
             // Steady Beard glances left and back during the pause in the third line.
             yield return StartCoroutine(dxMan.WaitForPause());
 
-            steadyBeard.FaceDirection(Actor.Facing.Left, skipAnimation:true);
+            steadyBeard.FaceDirection(Actor.Facing.Left, playTurnAnimIfPossible:false);
             yield return new WaitForSeconds(2f*burlyMen.PauseBetweenBurlyMen());
-            steadyBeard.FaceDirection(Actor.Facing.Right, skipAnimation:true);
+            steadyBeard.FaceDirection(Actor.Facing.Right, playTurnAnimIfPossible:false);
             
             yield return StartCoroutine(dxMan.WaitForLineToFinish());
             
@@ -577,7 +577,7 @@ public class LeviathanEncounter : Room {
 
         burlyMen.ForwardAnimation();
         StartCoroutine(braveBeard.WalkTo(braveBeard.X - 70, 1f));
-        StartCoroutine(hastyBeard.WalkTo(hastyBeard.X - 50, 0.7f, hastyBeard.FaceRight(skipAnimation:true)));
+        StartCoroutine(hastyBeard.WalkTo(hastyBeard.X - 50, 0.7f, hastyBeard.FaceRight(playTurnAnimIfPossible:false)));
         yield return StartCoroutine(steadyBeard.WalkTo(steadyBeard.X + 60, 0.85f));
         // Steady Beard and Hasty Beard swap places after the walk, so the paddling sequence starts
         // from the expected spots.

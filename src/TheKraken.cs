@@ -239,16 +239,16 @@ public class TheKraken : Room {
 		}
 
 		// Either ending counts as a past visit and unlocks the shorter repeat sequence.
-		if(stateMan.VisitedPaths["tamedKraken"] || stateMan.VisitedPaths["submergedByKraken"]) {
+		if((bool)stateMan.VisitedPaths["tamedKraken"] || (bool)stateMan.VisitedPaths["submergedByKraken"]) {
 			hasPreviouslyVisitedKraken = true;
 		}
 
-		if(roomState["inBattle"]) {
+		if((bool)roomState["inBattle"]) {
 			StartAtBattle();
 		} else {
 			burlyMen.SetFootsteps(footsteps);
 
-			if(!roomState["hasLanded"]) {
+			if(!(bool)roomState["hasLanded"]) {
 				StartCoroutine(Scene_Skyfall());
 			} else {
 				StartAtLanded();
@@ -396,7 +396,7 @@ public class TheKraken : Room {
 	}
 
 	void StartAtLanded() {
-		if(!roomState["hasDiscoveredIsland"]) {
+		if(!(bool)roomState["hasDiscoveredIsland"]) {
 			kraken.Hide();
 		}
 
@@ -1100,7 +1100,7 @@ public class TheKraken : Room {
 
 		StartCoroutine(mxMan.CrossFade(mxKrakenBattleLosing, mxKrakenBattleWinning));
 
-		if(!hasYelledEagerly && !stateMan.VisitedPaths["tamedKraken"]) {
+		if(!hasYelledEagerly && !(bool)stateMan.VisitedPaths["tamedKraken"]) {
 			hasYelledEagerly = true;
 			StartCoroutine(dxMan.Say("KRT1_0001"));
 		}
@@ -1182,7 +1182,7 @@ public class TheKraken : Room {
 		yield return StartCoroutine(dxMan.WaitForLineToFinish());
 		yield return StartCoroutine(burlyMen.WaitForMoveToFinish());
 
-		if(stateMan.VisitedPaths["tamedKraken"]) {
+		if((bool)stateMan.VisitedPaths["tamedKraken"]) {
 			yield return StartCoroutine(dxMan.Say("KT1R_0001"));
 			yield return StartCoroutine(dxMan.Say("KT1R_0002", true));
 		} else {
@@ -1331,7 +1331,7 @@ public class TheKraken : Room {
 
         yield return StartCoroutine(EnterNarrative());
 
-		if(stateMan.VisitedPaths["tamedKraken"]) {
+		if((bool)stateMan.VisitedPaths["tamedKraken"]) {
 			yield return StartCoroutine(dxMan.Say("KT2R_0001", true));
 		} else {
 			yield return StartCoroutine(dxMan.Say("KRT2_0001"));
@@ -1350,7 +1350,7 @@ public class TheKraken : Room {
 		StartCoroutine(braveBeard.MoveTo(new Vector2(braveBeard.X + 50f, braveBeard.Y), turnTime, false));
 		yield return StartCoroutine(hastyBeard.MoveTo(new Vector2(hastyBeard.X + 50f, hastyBeard.Y), turnTime, false));
 
-		if(!stateMan.VisitedPaths["tamedKraken"]) {
+		if(!(bool)stateMan.VisitedPaths["tamedKraken"]) {
 			yield return StartCoroutine(dxMan.Say("KRT2_0003", true));
 		}
 

@@ -185,7 +185,7 @@ public class TrollIsland : Room
 
         if (stateMan.PreviousRoom == "WhaleInterior")
         {
-            bool sceneDavdancesWithNymphsHaveBeenViewed = stateMan.HasVisitedPath("waitedWithNymphs");
+            bool sceneDavdancesWithNymphsHaveBeenViewed = (bool)stateMan.VisitedPaths["waitedWithNymphs"];
         }
         
         // Re-entry resumes from the furthest flag that is set, in the order arrivedAtIsland,

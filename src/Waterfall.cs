@@ -157,7 +157,7 @@ public class Waterfall : Prop
 		rightWaterfall.Show();
 	}
 
-	public void MoveBy(float dragAmount, bool touchOriginatedOnLeft)
+	public void MoveBy(float dragAmount, bool touchOriginatedOnLeft = true)
 	{
 		// At 0.4, a 100 unit drag moves each half by 40.
 		dragAmount *= 0.4f;		// force feedback on dragging the waterfalls, makes dragging feel "heavier"

@@ -77,7 +77,7 @@ namespace UnityEngine {
 
 	/// <summary>An orthographic camera: screen points map linearly to the view around its position.</summary>
 	public class Camera : Behaviour {
-		public float orthographicSize = 5;
+		public float orthographicSize = 5, nearClipPlane = 0.3f;
 		public bool orthographic = true;
 		public RenderTexture targetTexture;
 		public Color backgroundColor;
@@ -93,10 +93,19 @@ namespace UnityEngine {
 			float unit = 2 * orthographicSize / Screen.height;
 			return new Vector3((p.x - c.x) / unit + Screen.width / 2f, (p.y - c.y) / unit + Screen.height / 2f, p.z - c.z);
 		}
+		public Vector3 ViewportToWorldPoint(Vector3 p) { return ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z)); }
 		public void Render() { }
 	}
 
-	public class RenderTexture : Object { }
+	/// <summary>A texture a camera would draw into: keeps its size and whether it was created.</summary>
+	public class RenderTexture : Object {
+		bool created;
+		public int width = 256, height = 256, antiAliasing = 1;
+		public bool IsCreated() { return created; }
+		public bool Create() { return created = true; }
+		public void Release() { created = false; }
+		public void DiscardContents() { }
+	}
 	public class Material : Object { public Color color = Color.white; }
 	public class Sprite : Object { }
 	public class Font : Object { }
@@ -116,6 +125,7 @@ namespace UnityEngine {
 	public class MeshRenderer : Renderer { }
 	public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
 
+	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 	public static class AudioSettings {
 		public static double dspTime { get { return Time.time; } }
 	}
@@ -123,7 +133,8 @@ namespace UnityEngine {
 	/// <summary>Keeps clip, volume and play state in game time, with no sound.</summary>
 	public class AudioSource : Behaviour {
 		public AudioClip clip;
-		public float volume = 1, pitch = 1, spatialBlend, panStereo;
+		public float volume = 1, pitch = 1, spatialBlend, panStereo, dopplerLevel = 1, maxDistance = 500;
+		public AudioRolloffMode rolloffMode;
 		public bool loop, mute, playOnAwake = true;
 		float startedAt = -1, pausedAt = -1;
 		public float time { get { return isPlaying ? (Time.time - startedAt) % Math.Max(clip.length, 0.0001f) : 0; } set { if (isPlaying) startedAt = Time.time - value; } }
