@@ -6,6 +6,18 @@ using Xunit;
 /// <summary>Job 2 (main menu), job 4 (language), job 5 (pause menu), job 6 (dialogue).</summary>
 public class MenuTests {
 	[Fact]
+	public void NewAdventureSetsOffForTheVillageAndContinueReturnsToTheSavedRoom() {
+		using (Play play = new Play()) {
+			play.Do("wait 1", "tap room_MainMenu/newAdventureButton", "wait 3");
+			Assert.Equal("Fishing Village", Play.Scene);
+			Play.State.GameSettings["currentRoom"] = "Bakery";
+			play.Restart();
+			play.Do("wait 1", "tap room_MainMenu/continueButton", "wait 3");
+			Assert.Equal("Bakery", Play.Scene);
+		}
+	}
+
+	[Fact]
 	public void EscapePausesTimeAndResumeRestoresIt() {
 		using (Play play = new Play()) {
 			play.Do("wait 1", "key Escape", "wait 2");

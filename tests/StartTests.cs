@@ -67,6 +67,8 @@ public class StartTests {
 			play.Do("key X", "wait 3");
 			Assert.NotSame(room, GameObject.Find("room_MainMenu"));
 			Assert.Equal("Main Menu", Play.Scene);
+			play.Do("key W", "wait 3");
+			Assert.Equal("Warp Zone", Play.Scene);
 		}
 	}
 

@@ -1,6 +1,4 @@
-using System;
 using System.IO;
-using System.Text.RegularExpressions;
 using Steamworks;
 using Xunit;
 
@@ -8,23 +6,16 @@ using Xunit;
 public class SteamTests {
 	[Fact]
 	public void AnAchievementWhosePathIsRecordedUnlocksOnceAndAFailedStoreIsRetried() {
-		TextWriter console = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try {
-			string dir = Path.Combine(AppContext.BaseDirectory, "Scenes");
-			File.WriteAllText(Path.Combine(dir, "SteamBuild.json"), File.ReadAllText(Path.Combine(dir, "Engine.json")).Replace("\"steamBuild\": false", "\"steamBuild\": true"));
-			using (Play play = new Play(engine: "SteamBuild")) {
-				play.Do("wait 1");
-				Assert.DoesNotContain("achievement unlocked", output.ToString());
-				SteamUserStats.NextStoreResult = EResult.k_EResultFail;
-				Play.State.HasVisitedPath("wonDraugRace");
-				play.Do("wait 1");
-			}
-		} finally {
-			Console.SetOut(console);
+		string dir = Path.Combine(System.AppContext.BaseDirectory, "Scenes");
+		File.WriteAllText(Path.Combine(dir, "SteamBuild.json"), File.ReadAllText(Path.Combine(dir, "Engine.json")).Replace("\"steamBuild\": false", "\"steamBuild\": true"));
+		using (Play play = new Play(engine: "SteamBuild")) {
+			play.Do("wait 1");
+			Assert.Equal(0, play.Printed("achievement unlocked"));
+			SteamUserStats.NextStoreResult = EResult.k_EResultFail;
+			Play.State.HasVisitedPath("wonDraugRace");
+			play.Do("wait 1");
+			Assert.Equal(1, play.Printed("achievement unlocked: TheLongWay"));
+			Assert.Equal(1, play.Printed("achievement unlocked"));
 		}
-		Assert.Single(Regex.Matches(output.ToString(), "achievement unlocked: TheLongWay"));
-		Assert.Single(Regex.Matches(output.ToString(), "achievement unlocked"));
 	}
 }

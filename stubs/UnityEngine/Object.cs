@@ -169,18 +169,21 @@ namespace UnityEngine {
 		public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
 		public void StopAllCoroutines() { foreach (Coroutine co in coroutines.ToArray()) co.Stop(); }
 
+		readonly Dictionary<Coroutine, string> invokes = new Dictionary<Coroutine, string>();
 		public void Invoke(string methodName, float time) {
-			StartCoroutine(Invoker(methodName, time));
+			Coroutine co = StartCoroutine(Invoker(methodName, time));
+			if (co != null) invokes[co] = methodName;
 		}
 		IEnumerator Invoker(string methodName, float time) {
 			yield return new WaitForSeconds(time);
-			Player.FindMethod(GetType(), methodName)?.Invoke(this, null);
+			Player.Call(this, methodName);
 		}
 		public void CancelInvoke(string methodName) {
-			foreach (Coroutine co in coroutines.ToArray())
-				if (co.routine.GetType().Name.Contains("Invoker") && (string)co.routine.GetType().GetFields().First(f => f.Name.Contains("methodName")).GetValue(co.routine) == methodName) co.Stop();
+			foreach (Coroutine co in invokes.Where(p => p.Value == methodName).Select(p => p.Key).ToList()) {
+				co.Stop();
+				invokes.Remove(co);
+			}
 		}
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class Transform : Component, IEnumerable {
