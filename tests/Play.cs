@@ -36,6 +36,16 @@ public sealed class Play : IDisposable {
 		return this;
 	}
 
+	/// <summary>The engine settings of another build: the one with the given build flag set.</summary>
+	public static string EngineWith(string buildFlag) {
+		string dir = Path.Combine(AppContext.BaseDirectory, "Scenes");
+		string engine = File.ReadAllText(Path.Combine(dir, "Engine.json"));
+		string unset = "\"" + buildFlag + "\": false";
+		engine = engine.Contains(unset) ? engine.Replace(unset, "\"" + buildFlag + "\": true") : engine.Replace("\"testBuild\": false", "\"testBuild\": false, \"" + buildFlag + "\": true");
+		File.WriteAllText(Path.Combine(dir, buildFlag + ".json"), engine);
+		return buildFlag;
+	}
+
 	public static string Scene { get { return SceneManager.GetActiveScene().name; } }
 	public static StateMan State { get { return BurlyEngine.Manager.StateManager; } }
 

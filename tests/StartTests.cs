@@ -1,16 +1,8 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 /// <summary>Job 1 (start), job 3 (save and restore), job 8 (debug keys), job 10 (touch).</summary>
 public class StartTests {
-	/// <summary>The engine settings with one value changed, as another build would hold them.</summary>
-	static string EngineWith(string name, string from, string to) {
-		string dir = Path.Combine(System.AppContext.BaseDirectory, "Scenes");
-		File.WriteAllText(Path.Combine(dir, name + ".json"), File.ReadAllText(Path.Combine(dir, "Engine.json")).Replace(from, to));
-		return name;
-	}
-
 	[Fact]
 	public void StartBootsTheEngineSetsTheLanguageAndLoadsTheMainMenu() {
 		using (new Play()) {
@@ -49,7 +41,7 @@ public class StartTests {
 
 	[Fact]
 	public void DebugKeysChangeTimeSoundAndReloadTheRoomInATestBuild() {
-		using (Play play = new Play(engine: EngineWith("TestBuild", "\"testBuild\": false", "\"testBuild\": true"))) {
+		using (Play play = new Play(engine: Play.EngineWith("testBuild"))) {
 			play.Do("key F");
 			Assert.Equal(1.1f, Time.timeScale, 3);
 			play.Do("key D");

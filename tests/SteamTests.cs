@@ -1,4 +1,3 @@
-using System.IO;
 using Steamworks;
 using Xunit;
 
@@ -6,9 +5,7 @@ using Xunit;
 public class SteamTests {
 	[Fact]
 	public void AnAchievementWhosePathIsRecordedUnlocksOnceAndAFailedStoreIsRetried() {
-		string dir = Path.Combine(System.AppContext.BaseDirectory, "Scenes");
-		File.WriteAllText(Path.Combine(dir, "SteamBuild.json"), File.ReadAllText(Path.Combine(dir, "Engine.json")).Replace("\"steamBuild\": false", "\"steamBuild\": true"));
-		using (Play play = new Play(engine: "SteamBuild")) {
+		using (Play play = new Play(engine: Play.EngineWith("steamBuild"))) {
 			play.Do("wait 1");
 			Assert.Equal(0, play.Printed("achievement unlocked"));
 			SteamUserStats.NextStoreResult = EResult.k_EResultFail;

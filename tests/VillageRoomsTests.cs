@@ -1,0 +1,54 @@
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Job 11 (Fishing Village) and job 28 (Credits), played from the start.</summary>
+public class VillageRoomsTests {
+	static GameObject Slide(int i) { return GameObject.Find("room_Credits/slides" + i); }
+	static string Heading(int i) { return Slide(i).transform.Find("heading").GetComponent<TextMeshPro>().text; }
+
+	[Fact]
+	public void NewAdventureReadsTheMapWalksTheShoreAndEntersTheBakery() {
+		using (Play play = new Play()) {
+			play.Do("wait 2", "tap room_MainMenu/newAdventureButton", "wait 6");
+			Assert.Equal("Fishing Village", Play.Scene);
+			// The map narrative: five lines, each waiting for a touch, then the men walk up the dock
+			play.Do("key Space", "wait 12", "key Space", "wait 3", "key Space", "wait 3", "key Space", "wait 3", "key Space", "wait 35");
+			Assert.True((bool)Play.State.GetValue("FishingVillage", "didMapNarrative"));
+			// Dragging the mask to the right takes the men and the view along the shore, waypoint by waypoint
+			play.Do("drag 1200 540 1800 540", "wait 12", "drag 1700 540 1900 540", "wait 10");
+			Assert.Equal(1600f, BurlyCamera.Manager.X, 1);
+			play.Do("tap room_FishingVillage/bakeryDoor", "wait 5");
+			Assert.Equal("Bakery", Play.Scene);
+			Assert.Equal("FishingVillage", Play.State.PreviousRoom);
+		}
+	}
+
+	[Fact]
+	public void CreditsShowTheSlidesInOrderThenReturnToTheVillage() {
+		using (Play play = new Play("Credits")) {
+			play.Do("wait 2");
+			Assert.True(Slide(0).activeSelf);
+			Assert.False(Slide(1).activeSelf);
+			Assert.Equal("CRED_0001", Heading(0));
+			Assert.Equal("CRED_0007", Heading(4));
+			Assert.Equal("CRED_0006", Heading(7));
+			play.Do("wait 6");
+			Assert.False(Slide(0).activeSelf);
+			Assert.True(Slide(1).activeSelf);
+			play.Do("wait 45");
+			Assert.Equal("Fishing Village", Play.Scene);
+			Assert.Equal("Credits", Play.State.PreviousRoom);
+		}
+	}
+
+	[Fact]
+	public void FestivalBuildShowsToBeContinuedResetsAndGoesToTheMainMenu() {
+		using (Play play = new Play("Credits", Play.EngineWith("festivalBuild"))) {
+			Play.State.HasVisitedPath("wonDraugRace");
+			play.Do("wait 3", "key Space", "wait 3", "key Space", "wait 6");
+			Assert.Equal("Main Menu", Play.Scene);
+			Assert.False((bool)Play.State.VisitedPaths["wonDraugRace"]);
+		}
+	}
+}
