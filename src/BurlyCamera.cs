@@ -13,8 +13,8 @@ public class BurlyCamera : Prop {
 
 	[SerializeField] private float standardMoveSpeed = 512f; // Pan speed in world units per second at the normal zoom
 	[SerializeField] private float referenceSize = 768f; // Orthographic size the art is made for
-	[SerializeField] private Vector3 leftBound; // Leftmost point the view may show
-	[SerializeField] private Vector3 rightBound; // Rightmost point the view may show
+	[SerializeField] private Vector3 leftBound; // Leftmost point the camera may go to
+	[SerializeField] private Vector3 rightBound; // Rightmost point the camera may go to
 
 	public bool ignoreBounds; // Let pans go past the room's bounds
 
@@ -85,21 +85,15 @@ public class BurlyCamera : Prop {
 		}
 	}
 
-	// Sets the area the view may show; a view wider than the area stays at its centre
+	// Sets how far left and right the camera itself may go (a room's bounds are camera positions)
 	public void SetBounds(Vector3 newLeftBound, Vector3 newRightBound) {
 		leftBound = newLeftBound;
 		rightBound = newRightBound;
 	}
 
-	// The nearest camera X that keeps the view within the bounds
+	// The nearest camera X within the bounds
 	public float ClampX(float x) {
-		if (ignoreBounds) {
-			return x;
-		}
-		float halfWidth = OrthographicSize * mainCamera.aspect;
-		float minX = leftBound.x + halfWidth;
-		float maxX = rightBound.x - halfWidth;
-		return minX > maxX ? (leftBound.x + rightBound.x) * 0.5f : Mathf.Clamp(x, minX, maxX);
+		return ignoreBounds ? x : Mathf.Clamp(x, leftBound.x, rightBound.x);
 	}
 
 	// Moves the view one frame's worth along a direction

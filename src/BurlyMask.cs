@@ -120,6 +120,12 @@ public class BurlyMask : Prop {
 		if (inputMan == null || !capturedTouch && (!inputMan.InputActive || inputMan.InputPhase != TouchPhase.Began)) {
 			return;
 		}
+		// A room that takes input away mid-touch takes the touch too, so it can move the mask and the men itself
+		if (!inputMan.InputActive) {
+			capturedTouch = false;
+			ReleaseHalf();
+			return;
+		}
 		float touchX = uiCamera.Camera.ScreenToWorldPoint(inputMan.InputPosition).x;
 		if (inputMan.InputPhase == TouchPhase.Began) {
 			BeginTouch(touchX);
@@ -163,6 +169,15 @@ public class BurlyMask : Prop {
 		if (!canDrag || processTouchButDisableDrag || disableLeftDrag && dragDistance < 0f) {
 			return;
 		}
+		// The drag turning the other way tells the side switch listeners, before the half moves
+		if (dragDirection != lastSide) {
+			if (lastSide != Direction.None) {
+				for (int i = 0; i < sideSwitchEvents.Count; i++) {
+					sideSwitchEvents[i]();
+				}
+			}
+			lastSide = dragDirection;
+		}
 		touchedMask.Drag(dragDistance);
 		if (tutorialKey != null) {
 			StopTutorial();
@@ -191,19 +206,26 @@ public class BurlyMask : Prop {
 		if (alwaysGrowUntouchedMask) {
 			ExpandToMax();
 		}
-		touchedMask = null;
+		// A view that peeked past the bounds pans back inside them on release
+		float insideX = Mathf.Clamp(camera.X, camera.LeftBound.x, camera.RightBound.x);
+		if (peekPastBounds && controllingCamera && insideX != camera.X) {
+			StartCoroutine(camera.PanTo(new Vector2(insideX, camera.Y)));
+		}
+		ReleaseHalf();
 		dragDirection = Direction.None;
 		dragDistance = 0f;
 	}
 
+	// Resting on release also draws the view back in around the men
+	private void ReleaseHalf() {
+		if (restOnTouchEnded) {
+			StartCoroutine(CoContractToMin());
+		}
+		touchedMask = null;
+	}
+
 	// Heads for the next waypoint on a side, or walks that way where the room has none
 	private void MoveToSide(Direction side) {
-		if (side != lastSide && lastSide != Direction.None) {
-			for (int i = 0; i < sideSwitchEvents.Count; i++) {
-				sideSwitchEvents[i]();
-			}
-		}
-		lastSide = side;
 		int next = currentWaypoint + (side == Direction.Left ? -1 : 1);
 		if (snapBurlyMenToWaypoints && next >= 0 && next < waypointNames.Length) {
 			if (!isSnapping) {

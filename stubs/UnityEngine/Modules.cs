@@ -150,32 +150,90 @@ namespace UnityEngine {
 	public class RuntimeAnimatorController : Object { public AnimationClip[] animationClips = new AnimationClip[0]; }
 	public struct AnimatorStateInfo {
 		internal int hash;
-		internal float started;
-		public float normalizedTime { get { return Time.time - started; } }
+		internal float started, length;
+		public float normalizedTime { get { return (Time.time - started) / (length > 0 ? length : 1); } }
 		public bool IsName(string name) { return hash == Animator.StringToHash(name); }
 		public int shortNameHash { get { return hash; } }
 	}
-	/// <summary>Keeps its parameters; a trigger or SetBool names the state it plays.</summary>
+	/// <summary>Keeps its parameters. Without a controller a trigger or Play names the state it plays, at
+	/// once. A controller as a scene holds it ("Trigger>State" from any state, "From/Trigger>State" from
+	/// one, "From/>State" once From has played, "?Bool>State" or "From/!Bool>State" while a bool is true or false, "State=seconds" a clip's length, else 1 s) is followed as
+	/// Unity's is: triggers are taken at the next update, in the order they were set, and one that leads
+	/// nowhere from the current state plays nothing; its states are those it names; a lone name is the one it starts in;
+	/// "State:Method" is an event at the end of State's clip, sent to the object once a play.</summary>
 	public class Animator : Behaviour {
 		readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+		readonly List<(int id, int frame)> triggers = new List<(int, int)>();
 		AnimatorStateInfo state;
-		public RuntimeAnimatorController runtimeAnimatorController = new RuntimeAnimatorController();
+		float eventsSentFor = -1; // When the state whose end events were sent started
+		public string[] controller = new string[0];
+		public RuntimeAnimatorController runtimeAnimatorController { get {
+			return new RuntimeAnimatorController { animationClips = controller.Where(c => c.Contains('=')).Select(c => new AnimationClip { name = c.Split('=')[0], length = float.Parse(c.Split('=')[1], System.Globalization.CultureInfo.InvariantCulture) }).ToArray() };
+		} }
 		public bool isInitialized { get { return true; } }
 		public static int StringToHash(string name) { return name.GetHashCode(); }
-		public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
-		public void SetBool(int id, bool value) { parameters[id] = value; }
+		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+		public void SetBool(int id, bool value) { parameters[id] = value; GetCurrentAnimatorStateInfo(0); } // a bool's transitions are taken as it changes
 		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
 		public bool GetBool(int id) { return parameters.TryGetValue(id, out object v) && (bool)v; }
 		public void SetFloat(string name, float value) { parameters[StringToHash(name)] = value; }
 		public void SetFloat(int id, float value) { parameters[id] = value; }
 		public float GetFloat(string name) { return parameters.TryGetValue(StringToHash(name), out object v) ? (float)v : 0; }
 		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-		public void SetTrigger(int id) { state = new AnimatorStateInfo { hash = id, started = Time.time }; }
-		public void Play(string name, int layer = -1, float normalizedTime = 0) { SetTrigger(name); }
-		public bool HasState(int layer, int hash) { return true; }
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return state; }
-		public void Rebind() { parameters.Clear(); state = default(AnimatorStateInfo); }
+		public void SetTrigger(int id) {
+			if (controller.Any(c => c.Contains('>'))) triggers.Add((id, Time.frameCount));
+			else Enter(id, Time.time);
+		}
+		public void Play(string name, int layer = -1, float normalizedTime = 0) { Enter(StringToHash(name), Time.time); }
+		public bool HasState(int layer, int hash) { return controller.Any(c => c.Split('>', '/', '=', ':').Any(n => n != "" && StringToHash(n) == hash)); }
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) {
+			if (state.hash == 0 && controller.FirstOrDefault(c => c.IndexOfAny(new[] { '>', '=', ':' }) < 0) is string entry) Enter(StringToHash(entry), Time.time); // a lone name is the state it starts in
+			for (bool moved = true; moved;) {
+				moved = false;
+				if (state.normalizedTime >= 1 && Transition(state.hash, "") is int next) {
+					Enter(next, state.started + (state.length > 0 ? state.length : 1));
+					moved = true;
+				} else if (triggers.Count > 0 && triggers[0].frame < Time.frameCount) {
+					int id = triggers[0].id;
+					triggers.RemoveAt(0);
+					if ((Transition(state.hash, id) ?? Transition(null, id)) is int to) Enter(to, Time.time);
+					moved = true;
+				} else if ((Transition(state.hash, null) ?? Transition(null, null)) is int met && met != state.hash) {
+					Enter(met, Time.time);
+					moved = true;
+				}
+			}
+			return state;
+		}
+		public void Rebind() { parameters.Clear(); triggers.Clear(); state = default(AnimatorStateInfo); }
 		public void Update(float deltaTime) { }
+
+		/// <summary>Each frame: a state that has played to its end sends its events.</summary>
+		internal void Tick() {
+			if (!enabled || !controller.Any(c => c.Contains(':'))) return;
+			AnimatorStateInfo s = GetCurrentAnimatorStateInfo(0);
+			if (s.normalizedTime < 1 || s.started == eventsSentFor) return;
+			eventsSentFor = s.started;
+			foreach (string c in controller.Where(c => c.Contains(':') && StringToHash(c.Split(':')[0]) == s.hash)) SendMessage(c.Split(':')[1]);
+		}
+
+		void Enter(int hash, float started) {
+			AnimationClip clip = runtimeAnimatorController.animationClips.FirstOrDefault(c => StringToHash(c.name) == hash);
+			state = new AnimatorStateInfo { hash = hash, started = started, length = clip != null ? clip.length : 1 };
+		}
+		// The state a transition of the controller leads to from a state (any state when null) on a trigger ("" once played),
+		// or (trigger null) on a bool's value ("?Bool" while true, "!Bool" while false)
+		int? Transition(int? from, object trigger) {
+			foreach (string c in controller.Where(c => c.Contains('>'))) {
+				string[] sides = c.Split('>'), cause = sides[0].Split('/');
+				string on = cause[cause.Length - 1];
+				bool fromMatches = cause.Length == 1 ? from == null : from == StringToHash(cause[0]);
+				bool fires = trigger == null ? on.Length > 1 && (on[0] == '?' || on[0] == '!') && GetBool(on.Substring(1)) == (on[0] == '?')
+					: trigger is string s ? on == s : on != "" && StringToHash(on) == (int)trigger;
+				if (fromMatches && fires) return StringToHash(sides[1]);
+			}
+			return null;
+		}
 	}
 
 	public class TextAsset : Object {

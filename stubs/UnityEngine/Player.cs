@@ -124,6 +124,7 @@ namespace UnityEngine {
 			}
 			foreach (MonoBehaviour mb in Live()) if (!mb.started && mb.enabled && !mb.destroyed) { mb.started = true; Call(mb, "Start"); }
 			foreach (MonoBehaviour mb in Live()) if (mb.started && mb.enabled && !mb.destroyed) Call(mb, "Update");
+			foreach (Animator a in objects.Where(o => !o.destroyed && o.activeInHierarchy).SelectMany(o => o.components.OfType<Animator>()).ToList()) a.Tick();
 			Coroutine.Resume(y => y == null || (y is float until && Time.time + 0.0001f >= until) || (y is AsyncOperation op && op.isDone));
 			foreach (MonoBehaviour mb in Live()) if (mb.started && mb.enabled && !mb.destroyed) Call(mb, "LateUpdate");
 			Coroutine.Resume(y => y is WaitForEndOfFrame);
@@ -269,10 +270,16 @@ namespace UnityEngine {
 			if (current is Coroutine child) { if (child.done) Step(); else child.parents.Add(this); }
 		}
 
-		internal void Stop() { done = true; running.Remove(this); owner.coroutines.Remove(this); }
+		/// <summary>Stops it; a coroutine that waited on it goes on in the next frame.</summary>
+		internal void Stop() {
+			End();
+			foreach (Coroutine parent in parents) parent.waitingFor = null;
+		}
+
+		void End() { done = true; running.Remove(this); owner.coroutines.Remove(this); }
 
 		void Finish() {
-			Stop();
+			End();
 			foreach (Coroutine parent in parents) if (!parent.done) parent.Step();
 		}
 
