@@ -60,12 +60,6 @@ public class Mermaid : Actor {
         Hide(); // Mermaid starts hidden until she appears.
     }
 
-    //! The dive clip's event calls DiveComplete as it ends; here that is once the Dive state has played.
-    protected override void Update() {
-        base.Update();
-        if (isDiving && IsAnimatorState("Dive") && !IsAnimating) DiveComplete();
-    }
-
     //! Set the mermaid in her rest pose without doing any fancy animations.
     public void SetRisen(bool risenHigh = false) {
         // Snaps to the waypoint with no animation or sound, and still sets hasRisen so a later

@@ -19,8 +19,6 @@ public class Seal : Actor {
         // Starts one bob loop whenever she is resting; isBobbing stops a second loop from
         // starting.
         if (!isBobbing && !isMoving) StartCoroutine(BobWhileResting());
-        // Her controller swims front-on once she walks while facing front.
-        if (GetAnimatorBool("FacingFront") && GetAnimatorBool("Walk") && !IsAnimatorState("Seal-Swim_Front_02")) PlayAnimation("Seal-Swim_Front_02", false);
     }
     
     private IEnumerator BobWhileResting() {

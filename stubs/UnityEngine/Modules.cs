@@ -222,13 +222,13 @@ namespace UnityEngine {
 			state = new AnimatorStateInfo { hash = hash, started = started, length = clip != null ? clip.length : 1 };
 		}
 		// The state a transition of the controller leads to from a state (any state when null) on a trigger ("" once played),
-		// or (trigger null) on a bool's value ("?Bool" while true, "!Bool" while false)
+		// or (trigger null) on bools' values ("?Bool" while true, "!Bool" while false, "?A&?B" while both hold)
 		int? Transition(int? from, object trigger) {
 			foreach (string c in controller.Where(c => c.Contains('>'))) {
 				string[] sides = c.Split('>'), cause = sides[0].Split('/');
 				string on = cause[cause.Length - 1];
 				bool fromMatches = cause.Length == 1 ? from == null : from == StringToHash(cause[0]);
-				bool fires = trigger == null ? on.Length > 1 && (on[0] == '?' || on[0] == '!') && GetBool(on.Substring(1)) == (on[0] == '?')
+				bool fires = trigger == null ? on.Split('&').All(b => b.Length > 1 && (b[0] == '?' || b[0] == '!') && GetBool(b.Substring(1)) == (b[0] == '?'))
 					: trigger is string s ? on == s : on != "" && StringToHash(on) == (int)trigger;
 				if (fromMatches && fires) return StringToHash(sides[1]);
 			}
