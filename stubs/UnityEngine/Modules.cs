@@ -327,6 +327,8 @@ namespace UnityEngine {
 	public static class Physics2D {
 		static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 
+		internal static void Reset() { touching.Clear(); }
+
 		static List<Collider2D> Colliders() {
 			return Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled).ToList();
 		}

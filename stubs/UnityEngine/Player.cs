@@ -164,7 +164,7 @@ namespace UnityEngine {
 				init.Invoke(null, null);
 			}
 			objects.Clear(); doomed.Clear(); Errors.Clear(); Quit = false; deferred = null;
-			Time.Reset(); Input.Reset(); SceneManagement.SceneManager.Reset();
+			Time.Reset(); Input.Reset(); SceneManagement.SceneManager.Reset(); Physics2D.Reset(); Random.InitState(0);
 		}
 
 		internal static GameObject Find(string path) {
