@@ -1,18 +1,8 @@
-using System;
 using UnityEngine;
 using Xunit;
 
 /// <summary>Jobs 22–24: Leviathan Encounter, The Udrost and The Maelstrom, each played from its start to Sjoorm Encounter.</summary>
 public class DeepRoomsTests {
-	/// <summary>Plays on, reading each line of dialogue through, until the condition holds.</summary>
-	static void Until(Play play, Func<bool> done, float seconds = 120) {
-		for (float t = 0; t < seconds && !done(); t += 0.5f) {
-			play.Do("wait 0.5");
-			if (DXMan.Manager.DisplayingLine) play.Do("key Space");
-		}
-		Assert.True(done());
-	}
-
 	static bool Visited(string path) { return (bool)Play.State.VisitedPaths[path]; }
 	static bool SjoormStart(string key) { return (bool)Play.State.GetValue("SjoormEncounter", key); }
 
@@ -20,9 +10,9 @@ public class DeepRoomsTests {
 	public void LeviathanJawsDraggedShutThrowTheMenUnderwater() {
 		using (Play play = new Play("Leviathan Encounter")) {
 			var room = Play.State.GetRoomState("room_LeviathanEncounter");
-			Until(play, () => (bool)room["leviathanRevealed"]);
+			play.Until(() => (bool)room["leviathanRevealed"]);
 			play.Do("wait 1", "drag 300 500 1300 500"); // from the left half rightward: the jaws close on the tree
-			Until(play, () => Play.Scene == "Sjoorm Encounter");
+			play.Until(() => Play.Scene == "Sjoorm Encounter");
 			Assert.True(Visited("leviathanClose"));
 			Assert.False(Visited("leviathanOpen"));
 			Assert.True((bool)Play.State.VisitedScenes["LeviathanEncounter"]);
@@ -35,11 +25,11 @@ public class DeepRoomsTests {
 	public void UdrostRaftTakenAfterTheFossegrimOpensTheFalls() {
 		using (Play play = new Play("The Udrost")) {
 			var room = Play.State.GetRoomState("room_TheUdrost");
-			Until(play, () => BurlyEngine.Manager.InputManager.InputActive);
+			play.Until(() => BurlyEngine.Manager.InputManager.InputActive);
 			play.Do("wait 1", "drag 1700 500 3000 500"); // the right half outward parts the falls
-			Until(play, () => (bool)room["raftRevealed"]);
+			play.Until(() => (bool)room["raftRevealed"]);
 			play.Do("wait 1", "tap room_TheUdrost/raft");
-			Until(play, () => Play.Scene == "Sjoorm Encounter");
+			play.Until(() => Play.Scene == "Sjoorm Encounter");
 			Assert.True(Visited("udrostRaft"));
 			Assert.True((bool)Play.State.VisitedScenes["TheUdrost"]);
 			Assert.True(SjoormStart("aboveRaft"));
@@ -52,9 +42,9 @@ public class DeepRoomsTests {
 		using (Play play = new Play("The Maelstrom")) {
 			play.Do("wait 5", "drag 1400 500 1900 500"); // looking right sets the men paddling
 			GameObject maelstrom = GameObject.Find("room_TheMaelstrom/maelstrom");
-			Until(play, () => maelstrom.activeInHierarchy && BurlyEngine.Manager.InputManager.InputActive);
+			play.Until(() => maelstrom.activeInHierarchy && BurlyEngine.Manager.InputManager.InputActive);
 			play.Do("wait 0.5", "drag 300 500 0 500"); // from the left half leftward: the halves close in
-			Until(play, () => Play.Scene == "Sjoorm Encounter");
+			play.Until(() => Play.Scene == "Sjoorm Encounter");
 			Assert.True(Visited("maelstromCollapse"));
 			Assert.True(Visited("maelstromCollapseLast"));
 			Assert.False(Visited("maelstromExpand"));

@@ -4,15 +4,6 @@ using Xunit;
 
 /// <summary>Job 20 (Troll Island) and job 21 (Wisps Cave).</summary>
 public class IslandRoomsTests {
-	/// <summary>Plays on, reading each line of dialogue through, until the condition holds.</summary>
-	static void Until(Play play, Func<bool> done, float seconds = 200) {
-		for (float t = 0; t < seconds && !done(); t += 0.5f) {
-			play.Do("wait 0.5");
-			if (DXMan.Manager.DisplayingLine) play.Do("key Space");
-		}
-		Assert.True(done());
-	}
-
 	static Func<bool> Room(string room, string key) {
 		return () => (bool)Play.State.GetRoomState(room)[key] && BurlyEngine.Manager.InputManager.InputActive;
 	}
@@ -20,13 +11,13 @@ public class IslandRoomsTests {
 	[Fact]
 	public void TrollOutwittedByTheFallenTreeSailsToTheMermaids() {
 		using (Play play = new Play("Troll Island")) {
-			Until(play, Room("room_TrollIsland", "arrivedAtIsland"));
+			play.Until(Room("room_TrollIsland", "arrivedAtIsland"));
 			play.Do("drag 1400 540 1900 540", "wait 12", "tap room_TrollIsland/bird"); // up the island, the bird wakes the troll
-			Until(play, Room("room_TrollIsland", "awakenedTroll"));
+			play.Until(Room("room_TrollIsland", "awakenedTroll"));
 			play.Do("drag 300 540 20 540"); // back to the boat, the troll returns
-			Until(play, Room("room_TrollIsland", "trollHasReturned"));
+			play.Until(Room("room_TrollIsland", "trollHasReturned"));
 			play.Do("tap room_TrollIsland/smallTree");
-			Until(play, () => Play.Scene != "Troll Island");
+			play.Until(() => Play.Scene != "Troll Island");
 			Assert.True((bool)Play.State.VisitedPaths["outwittedTroll"]);
 			Assert.False((bool)Play.State.VisitedPaths["tossedByTroll"]);
 			Assert.True((bool)Play.State.VisitedScenes["TrollIsland"]);
@@ -38,18 +29,18 @@ public class IslandRoomsTests {
 	public void WispsLeadThroughTheLeftTunnelOffTheCliffToTheSjoorm() {
 		using (Play play = new Play("Wisps Cave")) {
 			string room = "room_WispsCave";
-			Until(play, Room(room, "introComplete"));
+			play.Until(Room(room, "introComplete"));
 			play.Do("drag 1400 540 1900 540"); // into the cave, which shuts behind them
 			Collider2D touchArea = GameObject.Find(room + "/wispTouchArea").GetComponent<Collider2D>();
-			Until(play, () => touchArea.enabled && BurlyEngine.Manager.InputManager.InputActive);
+			play.Until(() => touchArea.enabled && BurlyEngine.Manager.InputManager.InputActive);
 			play.Do("tap " + room + "/wispTouchArea");
-			Until(play, Room(room, "activatedWisp"));
+			play.Until(Room(room, "activatedWisp"));
 			play.Do("drag 1600 540 1900 540", "wait 6", "drag 1600 540 1900 540", "wait 6", "drag 1600 540 1900 540"); // following the wisps to the tunnels
-			Until(play, Room(room, "arrivedAtTunnel"));
+			play.Until(Room(room, "arrivedAtTunnel"));
 			play.Do("drag 900 540 500 540"); // the wisp carried over the left tunnel
-			Until(play, Room(room, "choseLeftTunnel"));
+			play.Until(Room(room, "choseLeftTunnel"));
 			play.Do("drag 1500 540 1900 540"); // out to the cliff's edge
-			Until(play, () => Play.Scene != "Wisps Cave");
+			play.Until(() => Play.Scene != "Wisps Cave");
 			Assert.True((bool)Play.State.VisitedPaths["wispsCliff"]);
 			Assert.True((bool)Play.State.VisitedPaths["wispsCliffLast"]);
 			Assert.False((bool)Play.State.VisitedPaths["wispsBackDoor"]);

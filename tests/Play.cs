@@ -49,6 +49,16 @@ public sealed class Play : IDisposable {
 	public static string Scene { get { return SceneManager.GetActiveScene().name; } }
 	public static StateMan State { get { return BurlyEngine.Manager.StateManager; } }
 
+	/// <summary>Plays on, reading each line of dialogue through (or touching all along with another
+	/// event), until the condition holds.</summary>
+	public void Until(Func<bool> done, string touch = "key Space", float seconds = 300) {
+		for (float t = 0; t < seconds && !done(); t += 0.5f) {
+			Do("wait 0.5");
+			if (DXMan.Manager.DisplayingLine || touch != "key Space") Do(touch);
+		}
+		Assert.True(done());
+	}
+
 	/// <summary>How many times the run printed the text.</summary>
 	public int Printed(string text) {
 		return System.Text.RegularExpressions.Regex.Matches(Output.ToString(), System.Text.RegularExpressions.Regex.Escape(text)).Count;

@@ -4,15 +4,6 @@ using Xunit;
 
 /// <summary>Job 18 (The Draug) and job 19 (The Kraken).</summary>
 public class SeaRoomsTests {
-	/// <summary>Plays on, reading each line of dialogue through, until the condition holds.</summary>
-	static void Until(Play play, Func<bool> done, float seconds = 200) {
-		for (float t = 0; t < seconds && !done(); t += 0.5f) {
-			play.Do("wait 0.5");
-			if (DXMan.Manager.DisplayingLine) play.Do("key Space");
-		}
-		Assert.True(done());
-	}
-
 	/// <summary>Keeps a finger on an object for a while, as a player holding it down.</summary>
 	static void Hold(Component target, float seconds) {
 		Vector2 at = Camera.main.WorldToScreenPoint(target.transform.position);
@@ -30,12 +21,12 @@ public class SeaRoomsTests {
 		using (Play play = new Play("The Draug")) {
 			Func<string, bool> room = key => (bool)Play.State.GetRoomState("room_TheDraug")[key];
 			play.Do("wait 5", "drag 1400 540 1900 540"); // looking right, the brothers paddle off
-			Until(play, () => room("timeHasPassed"));
+			play.Until(() => room("timeHasPassed"));
 			play.Do("wait 2", "drag 1400 540 1900 540"); // drifting to the right, they find the Draug
-			Until(play, () => room("inRace") && BurlyEngine.Manager.InputManager.InputActive);
+			play.Until(() => room("inRace") && BurlyEngine.Manager.InputManager.InputActive);
 			play.Do("wait 5"); // the racers settle into their lanes, the Draug ahead of all but Hasty
 			Hold(UnityEngine.Object.FindObjectOfType<Draug>(), 5);
-			Until(play, () => Play.Scene != "The Draug");
+			play.Until(() => Play.Scene != "The Draug");
 			Assert.True((bool)Play.State.VisitedPaths["wonDraugRace"]);
 			Assert.False((bool)Play.State.VisitedPaths["lostDraugRace"]);
 			Assert.True((bool)Play.State.VisitedScenes["TheDraug"]);
@@ -48,15 +39,15 @@ public class SeaRoomsTests {
 		using (Play play = new Play("The Kraken")) {
 			Kraken kraken = UnityEngine.Object.FindObjectOfType<Kraken>();
 			InputMan input = BurlyEngine.Manager.InputManager;
-			Until(play, () => input.InputActive);
+			play.Until(() => input.InputActive);
 			play.Do("drag 1400 540 1600 540", "wait 3"); // a look right, then one far left while the kraken surfaces
 			play.Do("drag 1900 540 100 540");
 			for (int i = 0; i < 3; i++) { // each time a tentacle holds a brother up, a touch frees him
 				Func<Tentacle, bool> holding = tentacle => tentacle.GetComponent<CircleCollider2D>().enabled;
-				Until(play, () => input.InputActive && (holding(kraken.LeftTentacle) || holding(kraken.RightTentacle)));
+				play.Until(() => input.InputActive && (holding(kraken.LeftTentacle) || holding(kraken.RightTentacle)));
 				play.Do("tap room_TheKraken/kraken/" + (holding(kraken.LeftTentacle) ? "leftTentacle" : "rightTentacle"));
 			}
-			Until(play, () => Play.Scene != "The Kraken");
+			play.Until(() => Play.Scene != "The Kraken");
 			Assert.True((bool)Play.State.VisitedPaths["submergedByKraken"]);
 			Assert.False((bool)Play.State.VisitedPaths["tamedKraken"]);
 			Assert.True((bool)Play.State.VisitedScenes["TheKraken"]);

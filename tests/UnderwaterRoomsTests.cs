@@ -2,17 +2,12 @@ using Xunit;
 
 /// <summary>Jobs 25 and 26: The Mermaids and The Seals, each played from its start to Sjoorm Encounter.</summary>
 public class UnderwaterRoomsTests {
-	// Runs on, touching to advance the dialogue, until the scene is loaded
-	static void UntilScene(Play play, string scene) {
-		for (int i = 0; i < 600 && Play.Scene != scene; i++) play.Do(i % 10 == 0 ? "key Space" : "wait 0.1");
-	}
-
 	[Fact]
 	public void MermaidsShieldHeldWideSailsToTheLastMermaidAndTheMenDive() {
 		using (Play play = new Play("The Mermaids")) {
 			play.Do("wait 30", "key Space", "wait 12", "key Space", "wait 3", "key Space", "wait 20"); // the storm and the mermaids rise
 			for (int i = 0; i < 6; i++) play.Do("drag 1520 540 1920 540"); // the shield widened to the right pushes the view on
-			UntilScene(play, "Sjoorm Encounter");
+			play.Until(() => Play.Scene == "Sjoorm Encounter");
 			Assert.True((bool)Play.State.VisitedPaths["mermaidsDive"]);
 			Assert.False((bool)Play.State.VisitedPaths["mermaidsBoatSink"]);
 			Assert.True((bool)Play.State.VisitedScenes["TheMermaids"]);
@@ -26,7 +21,7 @@ public class UnderwaterRoomsTests {
 			for (int i = 0; i < 10; i++) play.Do("wait 10", "key Space"); // the kraken, the seals and the men made seals
 			play.Do("wait 15", "drag 1900 540 1520 540", "wait 2"); // the mask opens
 			for (int i = 0; i < 13; i++) play.Do("drag 1900 540 1520 540"); // swimming on, held open, the view widens
-			UntilScene(play, "Sjoorm Encounter");
+			play.Until(() => Play.Scene == "Sjoorm Encounter");
 			Assert.True((bool)Play.State.VisitedPaths["sealsSpellBreak"]);
 			Assert.True((bool)Play.State.VisitedScenes["TheSeals"]);
 			Assert.True((bool)Play.State.GetValue("SjoormEncounter", "belowSeals"));

@@ -1,16 +1,7 @@
-using System;
 using Xunit;
 
 /// <summary>Job 16 (Whale Interior) and job 17 (Whale Hatch), played from the start.</summary>
 public class WhaleRoomsTests {
-	/// <summary>Plays on, touching each line of dialogue through, until the condition holds.</summary>
-	static void Until(Play play, Func<bool> done) {
-		for (int i = 0; i < 240 && !done(); i++) {
-			play.Do("wait 0.5");
-			if (DXMan.Manager.DisplayingLine) play.Do("key Space");
-		}
-	}
-
 	[Fact]
 	public void MenMeetTheNymphsByTheFireThenWaitWithThemAndWakeOnTrollIsland() {
 		using (Play play = new Play("Whale Interior")) {
@@ -18,10 +9,10 @@ public class WhaleRoomsTests {
 			play.Do("wait 3", "drag 900 540 100 540", "wait 9");
 			Assert.True((bool)Play.State.GetValue("WhaleInterior", "movedBurlyMen"));
 			play.Do("tap room_WhaleInterior/frontNymph");
-			Until(play, () => (bool)Play.State.GetValue("WhaleInterior", "talkedToNymphs") && BurlyEngine.Manager.InputManager.InputActive);
+			play.Until(() => (bool)Play.State.GetValue("WhaleInterior", "talkedToNymphs") && BurlyEngine.Manager.InputManager.InputActive);
 			Assert.Equal(1, play.Printed("[text] textMesh: NYMP_0014"));
 			play.Do("tap room_WhaleInterior/leftBackNymph");
-			Until(play, () => Play.Scene != "Whale Interior");
+			play.Until(() => Play.Scene != "Whale Interior");
 			Assert.Equal(1, play.Printed("[text] textMesh: WAIT_0008"));
 			Assert.Equal("Troll Island", Play.Scene);
 			Assert.Equal("WhaleInterior", Play.State.PreviousRoom);
@@ -35,10 +26,10 @@ public class WhaleRoomsTests {
 		using (Play play = new Play("Whale Hatch")) {
 			// Walking over to the cord brings on the talk about the way out, then the cord can be pulled
 			play.Do("wait 10", "drag 1000 150 1800 150");
-			Until(play, () => (bool)Play.State.GetValue("WhaleHatch", "discussedExitWithoutBarrels") && BurlyEngine.Manager.InputManager.InputActive);
+			play.Until(() => (bool)Play.State.GetValue("WhaleHatch", "discussedExitWithoutBarrels") && BurlyEngine.Manager.InputManager.InputActive);
 			Assert.Equal(1, play.Printed("[text] textMesh: HATCH_NARRATIVE_0001"));
 			play.Do("tap room_WhaleHatch/pullCord");
-			Until(play, () => Play.Scene != "Whale Hatch");
+			play.Until(() => Play.Scene != "Whale Hatch");
 			Assert.Equal("The Kraken", Play.Scene);
 			Assert.Equal(1, play.Printed("[analytics] exitedHatch"));
 			Assert.True((bool)Play.State.VisitedPaths["hatchNoBarrels"]);
