@@ -83,7 +83,6 @@ namespace TMPro {
 			}
 		}
 
-		public void Show() { DropdownOpen = true; }
 		public void Hide() { DropdownOpen = false; }
 		/// The stand-in draws no item list, so there is no item text to give the font to.
 		public void SetItemFont(int index, TMP_FontAsset font) { }
