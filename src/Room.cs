@@ -68,6 +68,11 @@ public class Room : Prop {
 	// Sent by StateMan once this is the current room; input stays off until the room lets the player in
 	protected virtual void OnEnter() {
 		inputMan.DisableInput();
+		// The scene's parallax layers follow the camera from here on
+		BurlyParallax parallax = FindObjectOfType<BurlyParallax>();
+		if (parallax != null) {
+			parallax.StartParallax();
+		}
 	}
 
 	// Sent by StateMan before the next room is activated; the next room sees this one as the previous

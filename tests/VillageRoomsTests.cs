@@ -18,6 +18,7 @@ public class VillageRoomsTests {
 			// Dragging the mask to the right takes the men and the view along the shore, waypoint by waypoint
 			play.Do("drag 1200 540 1800 540", "wait 12", "drag 1700 540 1900 540", "wait 10");
 			Assert.Equal(1600f, BurlyCamera.Manager.X, 1);
+			Assert.Equal(800f, GameObject.Find("room_FishingVillage/bgCloudsDeparture").transform.position.x, 1); // the parallax layer follows at half the camera's pace
 			play.Do("tap room_FishingVillage/bakeryDoor", "wait 5");
 			Assert.Equal("Bakery", Play.Scene);
 			Assert.Equal("FishingVillage", Play.State.PreviousRoom);

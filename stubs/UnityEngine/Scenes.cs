@@ -127,8 +127,16 @@ namespace UnityEngine {
 					object evt = f.GetValue(target) ?? Activator.CreateInstance(ft);
 					f.SetValue(target, evt);
 					links.Add(() => Listen(evt, given.GetString()));
+				} else if (given.ValueKind == JsonValueKind.Array && (ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : null) is Type item && IsPlainClass(item)) {
+					// A list of the game's serializable classes: each is filled as a component's fields are
+					Array items = Array.CreateInstance(item, given.GetArrayLength());
+					for (int i = 0; i < items.Length; i++) {
+						items.SetValue(New(item), i);
+						Fill(items.GetValue(i), owner, go, path, chain, given[i], settings);
+					}
+					f.SetValue(target, ft.IsArray ? items : Activator.CreateInstance(ft, items));
 				} else if (IsPlainClass(ft)) {
-					object inner = f.GetValue(target) ?? Activator.CreateInstance(ft);
+					object inner = f.GetValue(target) ?? New(ft);
 					Fill(inner, owner, go, path, chain, given, settings);
 					f.SetValue(target, inner);
 				} else if (given.ValueKind != JsonValueKind.Undefined) {
@@ -162,7 +170,12 @@ namespace UnityEngine {
 
 		/// <summary>A serializable class of the game's that a scene keeps inside a component.</summary>
 		static bool IsPlainClass(Type t) {
-			return t.IsClass && t.IsSerializable && !t.IsArray && t != typeof(string) && !t.IsGenericType && t.GetConstructor(Type.EmptyTypes) != null;
+			return t.IsClass && t.IsSerializable && !t.IsAbstract && !t.IsArray && t != typeof(string) && !t.IsGenericType && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t);
+		}
+
+		/// <summary>An instance as a scene's data makes it: through its parameterless constructor if it has one.</summary>
+		static object New(Type t) {
+			return t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 		}
 
 		static bool IsReference(Type t) { return typeof(Object).IsAssignableFrom(t); }
