@@ -77,6 +77,13 @@ public class StartTests {
 			BurlyEngine.Manager.InputManager.DisableInput();
 			play.Do("tap button");
 			Assert.Equal(1, taps);
+			// The software cursor follows the pointer's moves while input is on
+			BurlyEngine.Manager.InputManager.EnableInput();
+			BurlyCursor cursor = Object.FindObjectOfType<BurlyCursor>();
+			float x = cursor.X;
+			Vector3 mouse = Input.mousePosition;
+			play.Do(System.FormattableString.Invariant($"drag {mouse.x} {mouse.y} {mouse.x - 200} {mouse.y}"));
+			Assert.Equal(x - 200, cursor.X, 1);
 		}
 	}
 }
