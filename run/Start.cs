@@ -1,7 +1,7 @@
 // The start: does Unity's part when the game is launched. It builds what the first scene holds (the
 // persistent engine object, set from src/Scenes/Engine.json), loads "Main Menu" or the scene named
 // as its one argument, and plays the events read from standard input, one a line:
-//   wait S | tap NAME | drag X1 Y1 X2 Y2 | key NAME
+//   wait S | tap NAME | hold NAME S | drag X1 Y1 X2 Y2 | key NAME
 // At the end of its input it quits as the game would, so the save is written.
 using System;
 using System.Globalization;
@@ -39,10 +39,13 @@ public static class Start {
 				Player.Frame();
 				break;
 			case "tap":
-				GameObject target = GameObject.Find(rest) ?? throw new ArgumentException("No object " + rest);
-				Camera view = target.transform.root.GetComponent<Camera>() ?? Camera.main; // UI objects are seen through the UI's camera
-				Vector2 at = view.WorldToScreenPoint(target.transform.position);
+				Vector2 at = OnScreen(rest);
 				Touch(at, at, 0);
+				break;
+			case "hold":
+				int cut = rest.LastIndexOf(' ');
+				Vector2 held = OnScreen(rest.Substring(0, cut));
+				Touch(held, held, Mathf.RoundToInt(Number(rest.Substring(cut + 1)) / Player.FrameTime));
 				break;
 			case "drag":
 				string[] n = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -50,6 +53,13 @@ public static class Start {
 				break;
 			default: throw new ArgumentException("Unknown event: " + line);
 		}
+	}
+
+	/// <summary>Where the object is on screen, seen through the camera that draws it.</summary>
+	static Vector2 OnScreen(string name) {
+		GameObject target = GameObject.Find(name) ?? throw new ArgumentException("No object " + name);
+		Camera view = target.transform.root.GetComponent<Camera>() ?? Camera.main; // UI objects are seen through the UI's camera
+		return view.WorldToScreenPoint(target.transform.position);
 	}
 
 	/// <summary>Touches down at one screen point, moves to the other over the given frames, releases.</summary>

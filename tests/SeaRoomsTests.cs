@@ -4,18 +4,6 @@ using Xunit;
 
 /// <summary>Job 18 (The Draug) and job 19 (The Kraken).</summary>
 public class SeaRoomsTests {
-	/// <summary>Keeps a finger on an object for a while, as a player holding it down.</summary>
-	static void Hold(Component target, float seconds) {
-		Vector2 at = Camera.main.WorldToScreenPoint(target.transform.position);
-		Input.SetTouch(at, TouchPhase.Began);
-		for (int i = 0; i < seconds * 60; i++) {
-			Player.Frame();
-			Input.SetTouch(at, TouchPhase.Moved);
-		}
-		Input.SetTouch(at, TouchPhase.Ended);
-		Player.Frame();
-	}
-
 	[Fact]
 	public void DraugHeldBackUntilTheBrothersLeadWinsTheRaceAndGoesToTheMaelstrom() {
 		using (Play play = new Play("The Draug")) {
@@ -25,7 +13,7 @@ public class SeaRoomsTests {
 			play.Do("wait 2", "drag 1400 540 1900 540"); // drifting to the right, they find the Draug
 			play.Until(() => room("inRace") && BurlyEngine.Manager.InputManager.InputActive);
 			play.Do("wait 5"); // the racers settle into their lanes, the Draug ahead of all but Hasty
-			Hold(UnityEngine.Object.FindObjectOfType<Draug>(), 5);
+			play.Do("hold room_TheDraug/draug 5");
 			play.Until(() => Play.Scene != "The Draug");
 			Assert.True((bool)Play.State.VisitedPaths["wonDraugRace"]);
 			Assert.False((bool)Play.State.VisitedPaths["lostDraugRace"]);
