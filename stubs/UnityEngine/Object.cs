@@ -172,6 +172,7 @@ namespace UnityEngine {
 		readonly Dictionary<Coroutine, string> invokes = new Dictionary<Coroutine, string>();
 		public void Invoke(string methodName, float time) {
 			Coroutine co = StartCoroutine(Invoker(methodName, time));
+			foreach (Coroutine ended in invokes.Keys.Where(k => !coroutines.Contains(k)).ToList()) invokes.Remove(ended);
 			if (co != null) invokes[co] = methodName;
 		}
 		IEnumerator Invoker(string methodName, float time) {
