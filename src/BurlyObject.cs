@@ -24,6 +24,7 @@ public class BurlyObject : MonoBehaviour {
 	protected float tempMoveSpeed = 1f; // Zero holds a running move where it is
 	protected bool isFading;
 	protected bool isVisible = true; // Cleared by Hide, set by Show
+	private bool isEnabled = true; // Cleared by Disable, set by Enable; switching the object off otherwise keeps it
 	protected bool reverseAnim; // Set by actors whose animation plays backwards
 
 	private Renderer objectRenderer;
@@ -90,7 +91,7 @@ public class BurlyObject : MonoBehaviour {
 	public Transform Parent { get { return transform.parent; } }
 	public int Layer { get { return gameObject.layer; } set { gameObject.layer = value; } }
 	public Collider2D ObjectCollider { get { return GetComponent<Collider2D>(); } }
-	public bool Enabled { get { return gameObject.activeSelf; } }
+	public bool Enabled { get { return isEnabled; } }
 	public bool IsVisible { get { return isVisible; } }
 	public string Name { get { return gameObject.name; } }
 
@@ -203,8 +204,8 @@ public class BurlyObject : MonoBehaviour {
 	#endregion
 
 	#region Visibility
-	public void Enable() { gameObject.SetActive(true); }
-	public void Disable() { gameObject.SetActive(false); }
+	public void Enable() { isEnabled = true; gameObject.SetActive(true); }
+	public void Disable() { isEnabled = false; gameObject.SetActive(false); }
 
 	// Hiding takes every renderer under the object, so what is parented to it hides with it
 	public void Hide() { SetVisible(false); }

@@ -19,13 +19,23 @@ public class MenuTests {
 
 	[Fact]
 	public void EscapePausesTimeAndResumeRestoresIt() {
-		using (Play play = new Play()) {
+		using (Play play = new Play("Fishing Village")) { // the room's mask lies under the menu
 			play.Do("wait 1", "key Escape", "wait 2");
 			Assert.True(PauseMenu.Active);
 			Assert.Equal(0f, Time.timeScale);
+			Assert.Equal("PAUS_0003", GameObject.Find("UI/PauseMenu/rateLabel").GetComponent<TextProp>().TextMesh.text);
 			play.Do("tap UI/PauseMenu/resumeButton", "wait 2");
 			Assert.False(PauseMenu.Active);
 			Assert.Equal(1f, Time.timeScale);
+		}
+	}
+
+	[Fact]
+	public void APlugInBuildLeavesTheRateButtonOff() {
+		using (Play play = new Play(engine: Play.EngineWith("plugInDigitalBuild"))) {
+			play.Do("wait 1", "key Escape", "wait 2");
+			Assert.False(GameObject.Find("UI/PauseMenu").transform.Find("rateButton").gameObject.activeSelf);
+			Assert.Equal(0, play.Printed("PAUS_0003"));
 		}
 	}
 
@@ -59,8 +69,12 @@ public class MenuTests {
 	public void FirstStartTakesTheDeviceLanguageAndAChosenOneIsKept() {
 		using (Play play = new Play(language: "German")) {
 			Assert.Equal("DE", BurlyEngine.Manager.LanguageCode);
-			play.Do("key Escape", "wait 2");
-			GameObject.Find("UI/PauseMenu/languageDropdown").GetComponent<TMP_Dropdown>().value = 4;
+			play.Do("key Escape", "wait 2", "tap UI/PauseMenu/languageDropdown", "tap UI/PauseMenu/exitButton");
+			Assert.False(Player.Quit); // a tap outside the open list only closes it
+			Assert.Null(GameObject.Find("UI/PauseMenu/languageDropdown/Item 4: Fran\u00e7ais"));
+			Assert.Equal("DE", Play.State.GameSettings["currentLanguage"]);
+			play.Do("tap UI/PauseMenu/languageDropdown", "tap UI/PauseMenu/languageDropdown/Item 4: Fran\u00e7ais", "tap UI/PauseMenu/resumeButton", "wait 2");
+			Assert.False(PauseMenu.Active);
 			Assert.Equal("FR", Play.State.GameSettings["currentLanguage"]);
 			Assert.Equal("PAUS_0001", GameObject.Find("UI/PauseMenu/resumeLabel").GetComponent<TextProp>().TextMesh.text); // EN where French has no file
 			play.Restart();

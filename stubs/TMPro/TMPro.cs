@@ -59,7 +59,9 @@ namespace TMPro {
 		public Mesh mesh;
 	}
 
-	public class TMP_Dropdown : Selectable {
+	/// A dropdown: a click opens its list, one item an option below it, with a blocker behind them; a click on an
+	/// item sets the value, a click anywhere else closes the list.
+	public class TMP_Dropdown : Selectable, UnityEngine.EventSystems.IPointerClickHandler {
 		public class OptionData {
 			public string text;
 		}
@@ -69,9 +71,11 @@ namespace TMPro {
 		public List<OptionData> options = new List<OptionData>();
 		public DropdownEvent onValueChanged = new DropdownEvent();
 		[SerializeField] int m_Value;
+		readonly List<GameObject> list = new List<GameObject>();
+		readonly List<TMP_Text> itemLabels = new List<TMP_Text>();
 
 		/// True while the list of options is shown.
-		public bool DropdownOpen { get; private set; }
+		public bool DropdownOpen { get { return list.Count > 0; } }
 
 		/// A new value within the options is kept and sent to onValueChanged.
 		public int value {
@@ -83,8 +87,51 @@ namespace TMPro {
 			}
 		}
 
-		public void Hide() { DropdownOpen = false; }
-		/// The stand-in draws no item list, so there is no item text to give the font to.
-		public void SetItemFont(int index, TMP_FontAsset font) { }
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) {
+			if (interactable && !DropdownOpen) Show();
+		}
+
+		/// Builds the list under the dropdown, items named as TMP names them ("Item N: text"), each a dropdown's height below the last.
+		public void Show() {
+			AddItem("Blocker", -1, new Vector3(0, 0, -0.1f), new Vector3(100, 100, 1));
+			for (int i = 0; i < options.Count; i++) {
+				TMP_Text label = AddItem("Item " + i + ": " + options[i].text, i, new Vector3(0, -1 - i, -0.2f), Vector3.one).AddComponent<TextMeshPro>();
+				label.text = options[i].text;
+				itemLabels.Add(label);
+			}
+		}
+
+		GameObject AddItem(string name, int index, Vector3 position, Vector3 scale) {
+			GameObject item = new GameObject(name);
+			item.transform.SetParent(transform, false);
+			item.transform.localPosition = position;
+			item.transform.localScale = scale;
+			item.AddComponent<BoxCollider2D>();
+			item.AddComponent<DropdownItem>().Set(this, index);
+			list.Add(item);
+			return item;
+		}
+
+		/// An item's click picks its option; the blocker's (index -1) only closes the list.
+		internal void Pick(int index) {
+			if (index >= 0) value = index;
+			Hide();
+		}
+
+		public void Hide() {
+			foreach (GameObject item in list) Destroy(item);
+			list.Clear();
+			itemLabels.Clear();
+		}
+
+		public void SetItemFont(int index, TMP_FontAsset font) { itemLabels[index].font = font; }
+	}
+
+	/// A clickable part of an open dropdown's list.
+	public class DropdownItem : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler {
+		TMP_Dropdown dropdown;
+		int index;
+		internal void Set(TMP_Dropdown owner, int option) { dropdown = owner; index = option; }
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData) { dropdown.Pick(index); }
 	}
 }

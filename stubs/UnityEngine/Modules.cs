@@ -26,18 +26,26 @@ namespace UnityEngine {
 		static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), held = new HashSet<KeyCode>();
 		static readonly List<KeyCode> pressed = new List<KeyCode>();
 		static Touch? nextTouch, touch;
-		static Vector2 lastMouse;
-		public static Vector3 mousePosition { get; private set; }
+		static readonly Vector3 centre = new Vector3(Screen.width / 2f, Screen.height / 2f); // where a locked pointer is held
+		static Vector2 readMouse = centre; // where the pointer was when its movement was last read
+		public static Vector3 mousePosition { get; private set; } = centre;
 		public static int touchCount { get { return touch.HasValue ? 1 : 0; } }
 		public static Touch GetTouch(int index) { return touch.Value; }
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-		public static bool GetButtonUp(string button) { return GetKeyUp(button == "Pause" ? KeyCode.Escape : KeyCode.Return); }
+		/// "Pause" is Escape; "Interact" is Return or the (touch-simulated) left mouse button.
+		public static bool GetButtonUp(string button) { return button == "Pause" ? GetKeyUp(KeyCode.Escape) : GetKeyUp(KeyCode.Return) || GetMouseButtonUp(0); }
 		public static bool GetMouseButtonDown(int button) { return touch?.phase == TouchPhase.Began; }
 		public static bool GetMouseButtonUp(int button) { return touch?.phase == TouchPhase.Ended; }
 		public static bool GetMouseButton(int button) { return touch.HasValue && touch.Value.phase != TouchPhase.Ended; }
-		public static float GetAxis(string axis) { return axis == "Mouse X" ? mousePosition.x - lastMouse.x : mousePosition.y - lastMouse.y; }
+		/// "Mouse X"/"Mouse Y": the pointer's movement since it was last read, so a software cursor that stood
+		/// still while the game took no input catches up with the finger.
+		public static float GetAxis(string axis) {
+			float moved = axis == "Mouse X" ? mousePosition.x - readMouse.x : mousePosition.y - readMouse.y;
+			if (axis == "Mouse X") readMouse.x = mousePosition.x; else readMouse.y = mousePosition.y;
+			return moved;
+		}
 
 		/// <summary>Presses the key in the next frame and releases it in the one after.</summary>
 		public static void PressKey(KeyCode key) { pressed.Add(key); }
@@ -52,12 +60,11 @@ namespace UnityEngine {
 			down.Clear();
 			foreach (KeyCode k in pressed) { down.Add(k); held.Add(k); }
 			pressed.Clear();
-			lastMouse = mousePosition;
 			touch = nextTouch;
 			nextTouch = null;
 			if (touch.HasValue) mousePosition = touch.Value.position;
 		}
-		internal static void Reset() { down.Clear(); up.Clear(); held.Clear(); pressed.Clear(); touch = nextTouch = null; }
+		internal static void Reset() { down.Clear(); up.Clear(); held.Clear(); pressed.Clear(); touch = nextTouch = null; mousePosition = readMouse = centre; }
 	}
 
 	public static class Screen {

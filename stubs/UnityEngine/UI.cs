@@ -58,14 +58,17 @@ namespace UnityEngine.EventSystems {
 	}
 
 	public class EventSystem : UIBehaviour {
-		/// <summary>The objects whose 2D colliders lie under the pointer, nearest first.</summary>
+		/// <summary>The objects whose 2D colliders lie under the pointer, each seen through the camera that draws it
+		/// (a root's own camera, as the UI's, else the main one); what a root camera draws comes first, then nearest first.</summary>
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) {
 			raycastResults.Clear();
-			Camera cam = Camera.main;
-			if (cam == null) return;
-			Vector3 p = cam.ScreenToWorldPoint(eventData.position);
-			foreach (Collider2D c in Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled && c.OverlapPoint(p)).OrderBy(c => c.transform.position.z))
+			foreach (Collider2D c in Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled && Under(c, eventData.position))
+					.OrderBy(c => c.transform.root.GetComponent<Camera>() == null).ThenBy(c => c.transform.position.z))
 				raycastResults.Add(new RaycastResult { gameObject = c.gameObject });
+		}
+		static bool Under(Collider2D c, Vector2 position) {
+			Camera cam = c.transform.root.GetComponent<Camera>() ?? Camera.main;
+			return cam != null && c.OverlapPoint(cam.ScreenToWorldPoint(position));
 		}
 		void Update() {
 			foreach (BaseInputModule m in GetComponents<BaseInputModule>()) if (m.enabled) { m.Process(); break; }
