@@ -239,6 +239,8 @@ public class WhaleHatch : Room
 		}
 		
 		if (burlyMen.IsMoving) yield return StartCoroutine(burlyMen.WaitForMoveToFinish());
+		// The men are kept across the load, so Hasty's torch source comes back with him.
+		DontDestroyOnLoad(burlyMen.gameObject);
 		// The room name here contains a space, while the state keys use "WhaleInterior".
 		stateMan.LoadAndActivateRoom("Whale Interior");
 	}

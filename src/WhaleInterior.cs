@@ -729,6 +729,8 @@ public class WhaleInterior : Room
 			yield return null;
 		}
 		
+		// The men are kept across the load, so Hasty's torch source comes through the hatch with him.
+		DontDestroyOnLoad(burlyMen.gameObject);
 		stateMan.LoadAndActivateRoom("Whale Hatch");
 	}
 	

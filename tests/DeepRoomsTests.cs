@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 22–24: Leviathan Encounter, The Udrost and The Maelstrom, each played from its start to Sjoorm Encounter.</summary>
+/// <summary>Jobs 22–24: Leviathan Encounter, The Udrost and The Maelstrom, each played from its start to Sjoorm Encounter (the Leviathan's on to the forest).</summary>
 public class DeepRoomsTests {
 	static bool Visited(string path) { return (bool)Play.State.VisitedPaths[path]; }
 	static bool SjoormStart(string key) { return (bool)Play.State.GetValue("SjoormEncounter", key); }
@@ -18,6 +18,8 @@ public class DeepRoomsTests {
 			Assert.True((bool)Play.State.VisitedScenes["LeviathanEncounter"]);
 			Assert.True(SjoormStart("belowWispsUdrostLeviathanMermaids"));
 			Assert.Equal(1, play.Printed("LVCL_0002"));
+			play.Until(() => SjoormStart("arrivedAtForest")); // the men kept from the jaws swim up to the forest
+			Assert.True(Visited("sjoormBelow"));
 		}
 	}
 

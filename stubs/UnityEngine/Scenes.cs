@@ -192,7 +192,7 @@ namespace UnityEngine {
 
 		static Object Reference(Type type, string name, JsonElement given, GameObject go, string path, List<Component> chain, Dictionary<string, JsonElement> settings) {
 			if (given.ValueKind == JsonValueKind.String && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
-				return type == typeof(TextAsset) ? Resources.Load<TextAsset>(given.GetString()) : Placeholder(type, given.GetString());
+				return type == typeof(TextAsset) ? Resources.Load<TextAsset>(given.GetString()) : Named(type, given.GetString());
 			if (given.ValueKind == JsonValueKind.String) type = FindType(given.GetString()) ?? type;
 			if (typeof(Component).IsAssignableFrom(type)) {
 				Component above = chain.FirstOrDefault(c => c.GetType() == type);
@@ -206,6 +206,13 @@ namespace UnityEngine {
 			Component made = type == typeof(GameObject) ? null : child.GetComponent(type) ?? child.AddComponent(type);
 			Populate(child, path + "/" + name, made == null ? chain : chain.Append(made).ToList(), settings);
 			return made ?? (Object)child;
+		}
+
+		// An asset the settings name is one asset in every scene, as a project's assets are
+		static readonly Dictionary<(Type, string), Object> named = new Dictionary<(Type, string), Object>();
+		static Object Named(Type type, string name) {
+			if (!named.TryGetValue((type, name), out Object asset)) named[(type, name)] = asset = Placeholder(type, name);
+			return asset;
 		}
 
 		static Object Placeholder(Type type, string name) {
@@ -259,6 +266,8 @@ namespace UnityEngine {
 			static Scene active;
 
 			public static Scene GetActiveScene() { return active; }
+			/// <summary>Puts a root object kept across loads back in the scene, so the next load replaces it.</summary>
+			public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.persistent = false; }
 			/// <summary>The scene replaces the active one at the start of the next frame.</summary>
 			public static void LoadScene(string sceneName) {
 				AsyncOperation op = LoadSceneAsync(sceneName);
