@@ -62,6 +62,9 @@ public class BurlyCamera : Prop {
 		moveSpeed = standardMoveSpeed;
 		screenWidth = Screen.width;
 		screenHeight = Screen.height;
+		// The UI camera's size follows the resolution too, before anything reads it
+		updateEvents.Add(UICamera.Manager.ResolutionUpdate);
+		UICamera.Manager.ResolutionUpdate();
 	}
 
 	protected override void OnDestroy() {

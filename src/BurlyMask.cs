@@ -169,12 +169,15 @@ public class BurlyMask : Prop {
 		if (!canDrag || processTouchButDisableDrag || disableLeftDrag && dragDistance < 0f) {
 			return;
 		}
-		// The drag turning the other way tells the side switch listeners, before the half moves
+		// The drag turning the other way tells the side switch listeners, before the half moves;
+		// the room's first drag starts from the waypoint the room has put the camera at
 		if (dragDirection != lastSide) {
 			if (lastSide != Direction.None) {
 				for (int i = 0; i < sideSwitchEvents.Count; i++) {
 					sideSwitchEvents[i]();
 				}
+			} else if (!isSnapping) {
+				ResetWaypointStatus();
 			}
 			lastSide = dragDirection;
 		}
@@ -204,7 +207,7 @@ public class BurlyMask : Prop {
 			burlyMen.Rest();
 		}
 		if (alwaysGrowUntouchedMask) {
-			ExpandToMax();
+			StartCoroutine((touchedMask == maskLeft ? maskRight : maskLeft).GrowOverTime(defaultFadeTime));
 		}
 		// A view that peeked past the bounds pans back inside them on release
 		float insideX = Mathf.Clamp(camera.X, camera.LeftBound.x, camera.RightBound.x);

@@ -38,6 +38,16 @@ public class ShopRoomsTests {
 	}
 
 	[Fact]
+	public void ShortDragLeavesTheMenAtTheDoorAndAQuarterOfTheWidthTakesThemToTheBaker() {
+		using (Play play = new Play("Bakery")) {
+			play.Do("wait 10", "drag 700 540 705 540", "wait 6");
+			Assert.True(BurlyMask.Manager.AtWaypoint("Door"));
+			play.Do("drag 100 540 900 540", "wait 6");
+			Assert.True(BurlyMask.Manager.AtWaypoint("Baker"));
+		}
+	}
+
+	[Fact]
 	public void BlacksmithTalksOnceThenGivesTheRepriseAndTheDoorLeads() {
 		using (Play play = new Play("Blacksmithery")) {
 			play.Do("wait 10", "tap room_Blacksmithery/blacksmith", "wait 8");

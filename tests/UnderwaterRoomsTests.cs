@@ -19,8 +19,8 @@ public class UnderwaterRoomsTests {
 	public void SealsViewWidenedWhileSwimmingBreaksTheSpell() {
 		using (Play play = new Play("The Seals")) {
 			for (int i = 0; i < 10; i++) play.Do("wait 10", "key Space"); // the kraken, the seals and the men made seals
-			play.Do("wait 15", "drag 1900 540 1520 540", "wait 2"); // the mask opens
-			for (int i = 0; i < 13; i++) play.Do("drag 1900 540 1520 540"); // swimming on, held open, the view widens
+			play.Do("wait 15", "drag 1300 540 1900 540", "wait 2"); // the mask opens
+			for (int i = 0; i < 13; i++) play.Do("drag 1600 540 1900 540"); // swimming on, held open, the view widens
 			play.Until(() => Play.Scene == "Sjoorm Encounter");
 			Assert.True((bool)Play.State.VisitedPaths["sealsSpellBreak"]);
 			Assert.True((bool)Play.State.VisitedScenes["TheSeals"]);

@@ -26,6 +26,14 @@ public class VillageRoomsTests {
 	}
 
 	[Fact]
+	public void BackFromTheBakeryADragRightWalksOnToTheCoffeeShop() {
+		using (Play play = new Play("Bakery")) {
+			play.Do("wait 10", "tap room_Bakery/door", "wait 15", "drag 900 540 1700 540", "wait 12");
+			Assert.True(BurlyMask.Manager.AtWaypoint("Coffee Shop"));
+		}
+	}
+
+	[Fact]
 	public void CreditsShowTheSlidesInOrderThenReturnToTheVillage() {
 		using (Play play = new Play("Credits")) {
 			play.Do("wait 2");
