@@ -7,27 +7,25 @@ using System.Collections;
 public class Bird : Prop {
 
 	[SerializeField] protected float flySpeed = 400f; // Units a second
-	[SerializeField] private string idleAnimation = "Bird-Idle";
-	[SerializeField] private string squawkAnimation = "Bird-Squawk";
-	[SerializeField] private string flyAnimation = "Bird-Fly";
 	[SerializeField] private AudioClip sfxSquawk;
 
 	private bool isSquawking;
 	private bool isFlying;
 	private bool isBeingTouched;
+	private bool onMoose;
 
 	public bool IsSquawking { get { return isSquawking; } }
 	public bool IsFlying { get { return isFlying; } }
 	// Set while a touch's squawk and flight run, so another touch waits for them
 	public bool IsBeingTouched { get { return isBeingTouched; } }
 	// Whether its perch is the moose's antler
-	public bool OnMoose { get; set; }
+	public bool OnMoose { get { return onMoose; } set { onMoose = value; } }
 
 	public IEnumerator Squawk() {
 		isSquawking = true;
 		PlayAudioClip(sfxSquawk);
-		yield return StartCoroutine(CoPlayAnimation(squawkAnimation, false));
-		PlayAnimation(idleAnimation, false);
+		yield return StartCoroutine(CoPlayAnimation("Bird-Squawk", false));
+		PlayAnimation("Bird-Idle", false);
 		isSquawking = false;
 	}
 
@@ -36,9 +34,9 @@ public class Bird : Prop {
 		isFlying = true;
 		// Faces right while its x scale is positive
 		if ((destination.x > X) != (LocalXScale > 0f) && !Mathf.Approximately(destination.x, X)) Flip();
-		PlayAnimation(flyAnimation, false);
+		PlayAnimation("Bird-Fly", false);
 		yield return StartCoroutine(MoveTo(destination, Vector2.Distance(Position2D, destination) / flySpeed));
-		PlayAnimation(idleAnimation, false);
+		PlayAnimation("Bird-Idle", false);
 		isFlying = false;
 		if (leaving) Disable();
 	}

@@ -18,11 +18,6 @@ public class Boat : Prop {
 	[SerializeField] private Color defaultWaterColor = Color.white;
 	[SerializeField] private Color defaultNarrativeWaterColor = new Color(1f, 1f, 1f, 0.5f);
 	[SerializeField] private float moveSpeed = 175f;
-	[SerializeField] private string lowerSailsAnimation = "Boat-LowerSails";
-	[SerializeField] private string raiseSailsAnimation = "Boat-RaiseSails";
-	[SerializeField] private string sailsDownAnimation = "Boat-SailsDown";
-	[SerializeField] private string wavesSailAnimation = "BoatWaves-Sail";
-	[SerializeField] private string wavesRestAnimation = "BoatWaves-Rest";
 	[SerializeField] private AudioClip sfxLowerSails;
 	[SerializeField] private AudioClip sfxRaiseSails;
 	[SerializeField] private AudioClip sfxStartSinking;
@@ -43,7 +38,7 @@ public class Boat : Prop {
 	// The bow waves sail while the boat moves (always when forced, never when disabled)
 	protected override void Update() {
 		base.Update();
-		string anim = waveMode == WaveMode.Forced || (waveMode == WaveMode.Auto && isMoving) ? wavesSailAnimation : wavesRestAnimation;
+		string anim = waveMode == WaveMode.Forced || (waveMode == WaveMode.Auto && isMoving) ? "BoatWaves-Sail" : "BoatWaves-Rest";
 		if (anim != wavesAnimation) {
 			wavesAnimation = anim;
 			boatWaves.PlayAnimation(anim, false);
@@ -53,14 +48,14 @@ public class Boat : Prop {
 	#region Sails
 	// Shows the sails already down, e.g. for a boat found moored
 	public void SetSailsDown() {
-		PlayAnimation(sailsDownAnimation, false);
+		PlayAnimation("Boat-SailsDown", false);
 		sailsDown = true;
 	}
 
 	public IEnumerator LowerSails() {
 		if (!sailsDown) {
 			PlaySound(sfxLowerSails);
-			yield return StartCoroutine(CoPlayAnimation(lowerSailsAnimation, false));
+			yield return StartCoroutine(CoPlayAnimation("Boat-LowerSails", false));
 			sailsDown = true;
 		}
 	}
@@ -68,7 +63,7 @@ public class Boat : Prop {
 	public IEnumerator RaiseSails() {
 		if (sailsDown) {
 			PlaySound(sfxRaiseSails);
-			yield return StartCoroutine(CoPlayAnimation(raiseSailsAnimation, false));
+			yield return StartCoroutine(CoPlayAnimation("Boat-RaiseSails", false));
 			sailsDown = false;
 		}
 	}

@@ -7,8 +7,6 @@ using UnityEngine;
 public class BoatPaddle : Prop {
 
 	[SerializeField] private bool matchSteadyBeard = true;
-	[SerializeField] private string paddleAnimation = "BoatPaddle-Paddle";
-	[SerializeField] private string restAnimation = "BoatPaddle-Rest";
 
 	private Actor steadyBeard;
 
@@ -17,7 +15,7 @@ public class BoatPaddle : Prop {
 
 	private void LateUpdate() {
 		if (!matchSteadyBeard || steadyBeard == null) return;
-		string anim = steadyBeard.GetAnimatorBool("IsPaddling_Boat") ? paddleAnimation : restAnimation;
+		string anim = steadyBeard.GetAnimatorBool("IsPaddling_Boat") ? "BoatPaddle-Paddle" : "BoatPaddle-Rest";
 		if (anim != CurrAnim) PlayAnimation(anim, false);
 	}
 }

@@ -7,8 +7,6 @@ using System.Collections;
 /// </summary>
 public class Bottle : Prop {
 
-	[SerializeField] private string uncorkAnimation = "Bottle-Uncork";
-	[SerializeField] private string extractMapAnimation = "Bottle-ExtractMap";
 	[SerializeField] private AudioClip sfxUncork;
 	[SerializeField] private AudioClip sfxExtractMap;
 
@@ -30,11 +28,11 @@ public class Bottle : Prop {
 
 	public IEnumerator Uncork() {
 		PlayAudioClip(sfxUncork);
-		yield return StartCoroutine(CoPlayAnimation(uncorkAnimation, false));
+		yield return StartCoroutine(CoPlayAnimation("Bottle-Uncork", false));
 	}
 
 	public IEnumerator ExtractMap() {
 		PlayAudioClip(sfxExtractMap);
-		yield return StartCoroutine(CoPlayAnimation(extractMapAnimation, false));
+		yield return StartCoroutine(CoPlayAnimation("Bottle-ExtractMap", false));
 	}
 }

@@ -141,15 +141,6 @@ public class BurlyCamera : Prop {
 		isZooming = false;
 	}
 
-	public override void CancelMove() {
-		base.CancelMove();
-		if (iePan != null) {
-			StopCoroutine(iePan);
-			iePan = null;
-		}
-		isMoving = false;
-	}
-
 	// The camera's colour is the background it clears to
 	public void SetColor(Color newColor, bool preserveAlpha = false) {
 		if (ieColor != null) {
@@ -171,10 +162,6 @@ public class BurlyCamera : Prop {
 	// A point of the UI camera's world seen in this camera's world
 	public Vector3 ConvertFromUIPoint(Vector3 uiPoint) {
 		return mainCamera.ScreenToWorldPoint(UICamera.Manager.Camera.WorldToScreenPoint(uiPoint));
-	}
-
-	private float Ease(AnimationCurve animCurve, float pct) {
-		return animCurve != null ? animCurve.Evaluate(pct) : pct;
 	}
 
 	private IEnumerator CoPanTo(Vector2 destPosition, float numSecs, AnimationCurve animCurve) {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using SVGImporter;
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -250,7 +249,14 @@ public class BurlyObject : MonoBehaviour {
 	public IEnumerator TransitionToColor(Color newColor, float transitionTime, AnimationCurve animCurve = null) {
 		int id = ++colorId;
 		Color startColor = RendererColor;
-		yield return StartCoroutine(Tween(transitionTime, 0f, pct => SetColor(Color.Lerp(startColor, newColor, Ease(animCurve, pct))), () => id == colorId));
+		float elapsedTime = 0f;
+		while (id == colorId) {
+			float pctComplete = PctComplete(elapsedTime, transitionTime);
+			SetColor(Color.Lerp(startColor, newColor, Ease(animCurve, pctComplete)));
+			if (pctComplete >= 1f) break;
+			yield return null;
+			elapsedTime += DeltaTime;
+		}
 	}
 
 	public void StopColorTransition() { colorId++; }
@@ -270,7 +276,14 @@ public class BurlyObject : MonoBehaviour {
 		float startAlpha = Alpha;
 		fadeDirection = destAlpha - startAlpha;
 		isFading = true;
-		yield return StartCoroutine(Tween(fadeTime, 0f, pct => Alpha = startAlpha + (destAlpha - startAlpha) * Ease(animCurve, pct), () => id == fadeId));
+		float elapsedTime = 0f;
+		while (id == fadeId) {
+			float pctComplete = PctComplete(elapsedTime, fadeTime);
+			Alpha = startAlpha + (destAlpha - startAlpha) * Ease(animCurve, pctComplete);
+			if (pctComplete >= 1f) break;
+			yield return null;
+			elapsedTime += DeltaTime;
+		}
 		if (id == fadeId) isFading = false;
 	}
 
@@ -297,7 +310,7 @@ public class BurlyObject : MonoBehaviour {
 	/// CancelMove starts OnCancel instead.
 	/// </summary>
 	public IEnumerator MoveTo(Vector2 startPosition, Vector2 destPosition, float numSecs, float elapsedTime, IEnumerator OnComplete, IEnumerator OnCancel, AnimationCurve animCurve, bool restOnArrival = true) {
-		yield return StartCoroutine(Move(pct => startPosition + (destPosition - startPosition) * pct, false, true, numSecs, elapsedTime, OnComplete, OnCancel, animCurve, restOnArrival));
+		yield return StartCoroutine(Move(startPosition, destPosition, null, false, true, numSecs, elapsedTime, OnComplete, OnCancel, animCurve, restOnArrival));
 	}
 
 	public IEnumerator MoveToLocal(Vector2 destPosition, float numSecs, AnimationCurve animCurve = null, bool restOnArrival = true, bool inWorld = true) {
@@ -312,14 +325,14 @@ public class BurlyObject : MonoBehaviour {
 	/// instead of Update holding it at a world point between steps.
 	/// </summary>
 	public IEnumerator MoveToLocal(Vector2 startPosition, Vector2 destPosition, float numSecs, float elapsedTime, AnimationCurve animCurve = null, bool inWorld = true, bool restOnArrival = true) {
-		yield return StartCoroutine(Move(pct => startPosition + (destPosition - startPosition) * pct, true, inWorld, numSecs, elapsedTime, null, null, animCurve, restOnArrival));
+		yield return StartCoroutine(Move(startPosition, destPosition, null, true, inWorld, numSecs, elapsedTime, null, null, animCurve, restOnArrival));
 	}
 
 	// Walks the points in order at one speed, so each leg takes its share of numSecs by length
 	public IEnumerator MoveOnPath(Vector2[] pathPoints, float numSecs) {
 		List<Vector2> points = new List<Vector2> { Position2D };
 		points.AddRange(pathPoints);
-		yield return StartCoroutine(Move(pct => PointOnPath(points, pct), false, true, numSecs, 0f, null, null, null, false));
+		yield return StartCoroutine(Move(Position2D, Position2D, points, false, true, numSecs, 0f, null, null, null, false));
 	}
 
 	public IEnumerator WaitForMoveToFinish() {
@@ -351,19 +364,26 @@ public class BurlyObject : MonoBehaviour {
 		if (cancelled != null) StartCoroutine(cancelled);
 	}
 
-	// One move at a time: a new one replaces the running one, whose OnCancel is dropped
-	private IEnumerator Move(Func<float, Vector2> pointAt, bool local, bool inWorld, float numSecs, float elapsedTime, IEnumerator OnComplete, IEnumerator OnCancel, AnimationCurve animCurve, bool restOnArrival) {
+	// One move at a time: a new one replaces the running one, whose OnCancel is dropped. It goes
+	// straight from startPosition to destPosition, or along pathPoints when given; a tempMoveSpeed
+	// of zero holds it where it is
+	private IEnumerator Move(Vector2 startPosition, Vector2 destPosition, List<Vector2> pathPoints, bool local, bool inWorld, float numSecs, float elapsedTime, IEnumerator OnComplete, IEnumerator OnCancel, AnimationCurve animCurve, bool restOnArrival) {
 		int id = ++moveId;
 		onCancel = OnCancel;
 		holdInWorld = inWorld;
 		moveTime = numSecs;
 		isMoving = true;
-		yield return StartCoroutine(Tween(numSecs, elapsedTime, pct => {
-			remainingTime = numSecs * (1f - pct);
-			if (local) LocalPosition2D = pointAt(Ease(animCurve, pct));
-			else Position2D = pointAt(Ease(animCurve, pct));
+		while (id == moveId) {
+			float pctComplete = PctComplete(elapsedTime, numSecs);
+			remainingTime = numSecs * (1f - pctComplete);
+			Vector2 point = pathPoints != null ? PointOnPath(pathPoints, pctComplete) : startPosition + (destPosition - startPosition) * Ease(animCurve, pctComplete);
+			if (local) LocalPosition2D = point;
+			else Position2D = point;
 			newPosition = Position2D;
-		}, () => id == moveId, () => Mathf.Approximately(tempMoveSpeed, 0f) ? 0f : DeltaTime));
+			if (pctComplete >= 1f) break;
+			yield return null;
+			if (!Mathf.Approximately(tempMoveSpeed, 0f)) elapsedTime += DeltaTime;
+		}
 		if (id == moveId) {
 			onCancel = null;
 			holdInWorld = true;
@@ -389,7 +409,13 @@ public class BurlyObject : MonoBehaviour {
 		yield return StartCoroutine(ScaleTo(LocalScale, destScale, numSecs, 0f, animCurve));
 	}
 	public IEnumerator ScaleTo(Vector3 startScale, Vector3 destScale, float numSecs, float elapsedTime, AnimationCurve animCurve = null) {
-		yield return StartCoroutine(Tween(numSecs, elapsedTime, pct => LocalScale = startScale + (destScale - startScale) * Ease(animCurve, pct)));
+		while (true) {
+			float pctComplete = PctComplete(elapsedTime, numSecs);
+			LocalScale = startScale + (destScale - startScale) * Ease(animCurve, pctComplete);
+			if (pctComplete >= 1f) break;
+			yield return null;
+			elapsedTime += DeltaTime;
+		}
 	}
 
 	// Mirrors the object left to right
@@ -404,7 +430,14 @@ public class BurlyObject : MonoBehaviour {
 		int id = ++rotateId;
 		float startRotation = LocalRotation2D;
 		isRotating = true;
-		yield return StartCoroutine(Tween(numSecs, 0f, pct => LocalRotation2D = startRotation + rotationAmount * Ease(animCurve, pct), () => id == rotateId));
+		float elapsedTime = 0f;
+		while (id == rotateId) {
+			float pctComplete = PctComplete(elapsedTime, numSecs);
+			LocalRotation2D = startRotation + rotationAmount * Ease(animCurve, pctComplete);
+			if (pctComplete >= 1f) break;
+			yield return null;
+			elapsedTime += DeltaTime;
+		}
 		if (id == rotateId) isRotating = false;
 	}
 
@@ -434,7 +467,7 @@ public class BurlyObject : MonoBehaviour {
 		Vector2 target = shakeOffset;
 		while (id == shakeId) {
 			if (shakeOffset == target) {
-				target = new Vector2(UnityEngine.Random.Range(-shakeAmount, shakeAmount), horizontalOnly ? 0f : UnityEngine.Random.Range(-shakeAmount, shakeAmount));
+				target = new Vector2(Random.Range(-shakeAmount, shakeAmount), horizontalOnly ? 0f : Random.Range(-shakeAmount, shakeAmount));
 			}
 			Vector2 offset = Vector2.MoveTowards(shakeOffset, target, shakeSpeed * DeltaTime);
 			Position2D += offset - shakeOffset;
@@ -495,7 +528,7 @@ public class BurlyObject : MonoBehaviour {
 	}
 
 	public void PlayRandomSound(AudioClip[] clips) {
-		if (clips.Length > 0) PlayAudioClip(clips[UnityEngine.Random.Range(0, clips.Length)]);
+		if (clips.Length > 0) PlayAudioClip(clips[Random.Range(0, clips.Length)]);
 	}
 
 	public void StopSound() { audio.Stop(); }
@@ -525,36 +558,36 @@ public class BurlyObject : MonoBehaviour {
 			source.volume = 0f;
 			source.Play();
 		}
-		float startVolume = source.volume;
-		yield return StartCoroutine(Tween(fadeTime, 0f, pct => source.volume = Mathf.Lerp(startVolume, destVolume, pct)));
+		yield return StartCoroutine(FadeSoundTo(source, destVolume, fadeTime));
 	}
 
 	public IEnumerator FadeOutSound(float fadeTime, bool stop = true) { yield return StartCoroutine(FadeOutSound(audio, fadeTime, stop)); }
 
 	// Without stop the source keeps playing silently, so raising its volume brings it back
 	public IEnumerator FadeOutSound(AudioSource source, float fadeTime, bool stop = true) {
-		float startVolume = source.volume;
-		yield return StartCoroutine(Tween(fadeTime, 0f, pct => source.volume = Mathf.Lerp(startVolume, 0f, pct)));
+		yield return StartCoroutine(FadeSoundTo(source, 0f, fadeTime));
 		if (stop) source.Stop();
+	}
+
+	// Moves the source's volume from where it is to destVolume over fadeTime
+	private IEnumerator FadeSoundTo(AudioSource source, float destVolume, float fadeTime) {
+		float startVolume = source.volume;
+		float elapsedTime = 0f;
+		while (true) {
+			float pctComplete = PctComplete(elapsedTime, fadeTime);
+			source.volume = Mathf.Lerp(startVolume, destVolume, pctComplete);
+			if (pctComplete >= 1f) break;
+			yield return null;
+			elapsedTime += DeltaTime;
+		}
 	}
 	#endregion
 
 	#region Helpers
-	/// <summary>
-	/// Calls step with the fraction done, from elapsedTime/numSecs up to 1, once a frame while
-	/// running holds (always when null). Time comes from clock, the object's DeltaTime when null.
-	/// </summary>
-	private IEnumerator Tween(float numSecs, float elapsedTime, Action<float> step, Func<bool> running = null, Func<float> clock = null) {
-		while (running == null || running()) {
-			float pct = numSecs > 0f ? Mathf.Clamp01(elapsedTime / numSecs) : 1f;
-			step(pct);
-			if (pct >= 1f) yield break;
-			yield return null;
-			elapsedTime += clock != null ? clock() : DeltaTime;
-		}
-	}
+	// The fraction of numSecs that elapsedTime has reached, from 0 to 1; at once 1 when numSecs is none
+	private static float PctComplete(float elapsedTime, float numSecs) { return numSecs > 0f ? Mathf.Clamp01(elapsedTime / numSecs) : 1f; }
 
-	private static float Ease(AnimationCurve animCurve, float pct) { return animCurve != null ? animCurve.Evaluate(pct) : pct; }
+	protected static float Ease(AnimationCurve animCurve, float pct) { return animCurve != null ? animCurve.Evaluate(pct) : pct; }
 
 	private static float SignedAngle(float angle) { return angle > 180f ? angle - 360f : angle; }
 	#endregion

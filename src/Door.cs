@@ -8,9 +8,6 @@ using System.Collections;
 public class Door : Prop {
 
 	[SerializeField] private string destination; // Scene loaded when the men leave through this door
-	[SerializeField] private string openAnimation = "Door-Open";
-	[SerializeField] private string closeAnimation = "Door-Close";
-	[SerializeField] private string openStateAnimation = "Door-Opened";
 	[SerializeField] private AudioClip sfxOpen;
 	[SerializeField] private AudioClip sfxClose;
 
@@ -26,7 +23,7 @@ public class Door : Prop {
 		if (!isOpen && !isAnimating) {
 			isAnimating = true;
 			PlayAudioClip(sfxOpen);
-			yield return StartCoroutine(CoPlayAnimation(openAnimation));
+			yield return StartCoroutine(CoPlayAnimation("Door-Open"));
 			isOpen = true;
 			isAnimating = false;
 		}
@@ -36,7 +33,7 @@ public class Door : Prop {
 		if (isOpen && !isAnimating) {
 			isAnimating = true;
 			PlayAudioClip(sfxClose);
-			yield return StartCoroutine(CoPlayAnimation(closeAnimation));
+			yield return StartCoroutine(CoPlayAnimation("Door-Close"));
 			isOpen = false;
 			isAnimating = false;
 		}
@@ -44,7 +41,7 @@ public class Door : Prop {
 
 	// Shows the door already open, without animating, e.g. for men arriving through it
 	public virtual void OpenState() {
-		PlayAnimation(openStateAnimation);
+		PlayAnimation("Door-Opened");
 		isOpen = true;
 		isAnimating = false;
 	}

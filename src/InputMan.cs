@@ -55,7 +55,7 @@ public class InputMan : MonoBehaviour {
 				if (listener.focusWhenTouched) {
 					focus = listener;
 				}
-				listener.Touch(new TouchInfo(inputPhase, inputPosition, worldPosition, hit.gameObject));
+				listener.Touch(new TouchInfo(inputPhase, hit.gameObject));
 			}
 		} else if (focus != null && (wasTouching || IsBeingTouched)) {
 			// A focused listener follows the touch wherever it goes until it is released
@@ -64,7 +64,7 @@ public class InputMan : MonoBehaviour {
 				focus = null;
 			}
 			if (inputActive) {
-				listener.Touch(new TouchInfo(inputPhase, inputPosition, InputCamera.ScreenToWorldPoint(inputPosition), listener.gameObject));
+				listener.Touch(new TouchInfo(inputPhase, listener.gameObject));
 			}
 		}
 	}

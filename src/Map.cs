@@ -6,8 +6,6 @@ using System.Collections;
 /// </summary>
 public class Map : Prop {
 
-	[SerializeField] private string unrollAnimation = "Map-Unroll";
-	[SerializeField] private string rollUpAnimation = "Map-RollUp";
 	[SerializeField] private AudioClip sfxUnroll;
 	[SerializeField] private AudioClip sfxRollUp;
 
@@ -15,11 +13,11 @@ public class Map : Prop {
 	public IEnumerator Unroll() {
 		Show();
 		PlayAudioClip(sfxUnroll);
-		yield return StartCoroutine(CoPlayAnimation(unrollAnimation, false));
+		yield return StartCoroutine(CoPlayAnimation("Map-Unroll", false));
 	}
 
 	public IEnumerator RollUp() {
 		PlayAudioClip(sfxRollUp);
-		yield return StartCoroutine(CoPlayAnimation(rollUpAnimation, false));
+		yield return StartCoroutine(CoPlayAnimation("Map-RollUp", false));
 	}
 }

@@ -38,7 +38,7 @@ public class SFXMan : MonoBehaviour {
 
 	// Pauses the channels that are playing, so only those resume
 	public void Pause() {
-		channels.RemoveAll(channel => channel == null);
+		RemoveDestroyedChannels();
 		for (int i = 0; i < channels.Count; i++) {
 			if (channels[i].isPlaying && !pausedChannels.Contains(channels[i])) {
 				channels[i].Pause();
@@ -56,12 +56,21 @@ public class SFXMan : MonoBehaviour {
 		pausedChannels.Clear();
 	}
 
+	// Forgets the channels whose objects are gone
+	private void RemoveDestroyedChannels() {
+		for (int i = channels.Count - 1; i >= 0; i--) {
+			if (channels[i] == null) {
+				channels.RemoveAt(i);
+			}
+		}
+	}
+
 	public void Mute() { SetMute(true); }
 	public void UnMute() { SetMute(false); }
 
 	private void SetMute(bool mute) {
 		isMuted = mute;
-		channels.RemoveAll(channel => channel == null);
+		RemoveDestroyedChannels();
 		for (int i = 0; i < channels.Count; i++) {
 			channels[i].mute = mute;
 		}

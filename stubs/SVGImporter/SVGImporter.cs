@@ -18,21 +18,10 @@ namespace SVGImporter {
 	/// Shows an SVGAsset in the UI.
 	public class SVGImage : MaskableGraphic { }
 
-	/// Puts frames[frameIndex] on the SVGRenderer beside it whenever frameIndex (driven by an animation) moves to another frame.
+	/// Swaps the drawing of the SVGRenderer beside it frame by frame as an animation plays; no scene here has frames to swap.
 	[RequireComponent(typeof(SVGRenderer))]
 	public class SVGFrameAnimator : MonoBehaviour {
-		public SVGAsset[] frames = new SVGAsset[0];
-		public float frameIndex;
-		int shownIndex = -1;
-
-		void LateUpdate() {
-			if ((int)frameIndex != shownIndex) ForceUpdate();
-		}
-
 		/// Shows the current frame now, without waiting for the end of the frame.
-		public void ForceUpdate() {
-			shownIndex = (int)frameIndex;
-			if (frames.Length > 0) GetComponent<SVGRenderer>().vectorGraphics = frames[Mathf.Clamp(shownIndex, 0, frames.Length - 1)];
-		}
+		public void ForceUpdate() { }
 	}
 }
