@@ -3,7 +3,7 @@ using Xunit;
 /// <summary>Job 16 (Whale Interior) and job 17 (Whale Hatch), played from the start.</summary>
 public class WhaleRoomsTests {
 	[Fact]
-	public void MenMeetTheNymphsByTheFireThenWaitWithThemAndWakeOnTrollIsland() {
+	public void MenMeetTheNymphsByTheFireGoThroughTheHatchAndBackThenWaitWithThemAndWakeOnTrollIsland() {
 		using (Play play = new Play("Whale Interior")) {
 			// Opening the mask to the left shows the fire, and the men walk to it
 			play.Do("wait 3", "drag 900 540 100 540", "wait 9");
@@ -11,7 +11,12 @@ public class WhaleRoomsTests {
 			play.Do("tap room_WhaleInterior/frontNymph");
 			play.Until(() => (bool)Play.State.GetValue("WhaleInterior", "talkedToNymphs") && BurlyEngine.Manager.InputManager.InputActive);
 			Assert.Equal(1, play.Printed("[text] textMesh: NYMP_0014"));
-			play.Do("tap room_WhaleInterior/leftBackNymph");
+			// Through the hatch and back, Hasty's torch comes with the men
+			play.Do("drag 100 540 1800 540", "wait 6", "drag 100 540 1800 540", "wait 6", "drag 100 540 1800 540", "wait 6", "tap room_WhaleInterior/hatch");
+			play.Until(() => Play.Scene == "Whale Hatch");
+			play.Do("wait 8", "tap room_WhaleHatch/hatch");
+			play.Until(() => Play.Scene == "Whale Interior");
+			play.Do("wait 5", "drag 900 540 100 540", "wait 6", "drag 900 540 100 540", "wait 6", "tap room_WhaleInterior/leftBackNymph");
 			play.Until(() => Play.Scene != "Whale Interior");
 			Assert.Equal(1, play.Printed("[text] textMesh: WAIT_0008"));
 			Assert.Equal("Troll Island", Play.Scene);
