@@ -71,8 +71,7 @@ namespace TMPro {
 		public List<OptionData> options = new List<OptionData>();
 		public DropdownEvent onValueChanged = new DropdownEvent();
 		[SerializeField] int m_Value;
-		readonly List<GameObject> list = new List<GameObject>();
-		readonly List<TMP_Text> itemLabels = new List<TMP_Text>();
+		readonly List<GameObject> list = new List<GameObject>(); // the items in option order, then the blocker
 
 		/// True while the list of options is shown.
 		public bool DropdownOpen { get { return list.Count > 0; } }
@@ -93,12 +92,9 @@ namespace TMPro {
 
 		/// Builds the list under the dropdown, items named as TMP names them ("Item N: text"), each a dropdown's height below the last.
 		public void Show() {
+			for (int i = 0; i < options.Count; i++)
+				AddItem("Item " + i + ": " + options[i].text, i, new Vector3(0, -1 - i, -0.2f), Vector3.one).AddComponent<TextMeshPro>().text = options[i].text;
 			AddItem("Blocker", -1, new Vector3(0, 0, -0.1f), new Vector3(100, 100, 1));
-			for (int i = 0; i < options.Count; i++) {
-				TMP_Text label = AddItem("Item " + i + ": " + options[i].text, i, new Vector3(0, -1 - i, -0.2f), Vector3.one).AddComponent<TextMeshPro>();
-				label.text = options[i].text;
-				itemLabels.Add(label);
-			}
 		}
 
 		GameObject AddItem(string name, int index, Vector3 position, Vector3 scale) {
@@ -121,10 +117,9 @@ namespace TMPro {
 		public void Hide() {
 			foreach (GameObject item in list) Destroy(item);
 			list.Clear();
-			itemLabels.Clear();
 		}
 
-		public void SetItemFont(int index, TMP_FontAsset font) { itemLabels[index].font = font; }
+		public void SetItemFont(int index, TMP_FontAsset font) { list[index].GetComponent<TMP_Text>().font = font; }
 	}
 
 	/// A clickable part of an open dropdown's list.
