@@ -28,7 +28,7 @@ public class DeepRoomsTests {
 		using (Play play = new Play("The Udrost")) {
 			var room = Play.State.GetRoomState("room_TheUdrost");
 			play.Until(() => BurlyEngine.Manager.InputManager.InputActive);
-			play.Do("wait 1", "drag 1700 500 3000 500"); // the right half outward parts the falls
+			play.Do("wait 1", "drag 1100 500 1919 500"); // the right half pulled from its rest to the edge parts the falls
 			play.Until(() => (bool)room["raftRevealed"]);
 			play.Do("wait 1", "tap room_TheUdrost/raft");
 			play.Until(() => Play.Scene == "Sjoorm Encounter");

@@ -35,7 +35,7 @@ public class IslandRoomsTests {
 			play.Until(() => touchArea.enabled && BurlyEngine.Manager.InputManager.InputActive);
 			play.Do("tap " + room + "/wispTouchArea");
 			play.Until(Room(room, "activatedWisp"));
-			play.Do("drag 1600 540 1900 540", "wait 6", "drag 1300 540 1900 540", "wait 6", "drag 1300 540 1900 540"); // following the wisps to the tunnels
+			for (int i = 0; i < 3; i++) play.Do("drag 1400 540 1919 540", "wait 6"); // following the wisps to the tunnels, each drag from the dark right half to the edge
 			play.Until(Room(room, "arrivedAtTunnel"));
 			play.Do("drag 900 540 500 540"); // the wisp carried over the left tunnel
 			play.Until(Room(room, "choseLeftTunnel"));

@@ -40,9 +40,9 @@ public class ShopRoomsTests {
 	[Fact]
 	public void ShortDragLeavesTheMenAtTheDoorAndAQuarterOfTheWidthTakesThemToTheBaker() {
 		using (Play play = new Play("Bakery")) {
-			play.Do("wait 10", "drag 700 540 705 540", "wait 6");
+			play.Do("wait 10", "drag 400 540 700 540", "wait 6");
 			Assert.True(BurlyMask.Manager.AtWaypoint("Door"));
-			play.Do("drag 100 540 900 540", "wait 6");
+			play.Do("drag 100 540 600 540", "wait 6");
 			Assert.True(BurlyMask.Manager.AtWaypoint("Baker"));
 		}
 	}

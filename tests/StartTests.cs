@@ -83,7 +83,7 @@ public class StartTests {
 			float x = cursor.X;
 			Vector3 mouse = Input.mousePosition;
 			play.Do(System.FormattableString.Invariant($"drag {mouse.x} {mouse.y} {mouse.x - 200} {mouse.y}"));
-			Assert.Equal(x - 200, cursor.X, 1);
+			Assert.Equal(x - 200 * 1536f / 1080, cursor.X, 1); // a pixel is 1536 / 1080 units of the UI camera's view
 		}
 	}
 }

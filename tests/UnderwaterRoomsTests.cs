@@ -6,7 +6,7 @@ public class UnderwaterRoomsTests {
 	public void MermaidsShieldHeldWideSailsToTheLastMermaidAndTheMenDive() {
 		using (Play play = new Play("The Mermaids")) {
 			play.Do("wait 30", "key Space", "wait 12", "key Space", "wait 3", "key Space", "wait 20"); // the storm and the mermaids rise
-			for (int i = 0; i < 6; i++) play.Do("drag 1520 540 1920 540"); // the shield widened to the right pushes the view on
+			for (int i = 0; i < 6; i++) play.Do("drag 1520 540 1919 540"); // the shield widened to the right pushes the view on
 			play.Until(() => Play.Scene == "Sjoorm Encounter");
 			Assert.True((bool)Play.State.VisitedPaths["mermaidsDive"]);
 			Assert.False((bool)Play.State.VisitedPaths["mermaidsBoatSink"]);

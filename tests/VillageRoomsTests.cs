@@ -28,7 +28,7 @@ public class VillageRoomsTests {
 	[Fact]
 	public void BackFromTheBakeryADragRightWalksOnToTheCoffeeShop() {
 		using (Play play = new Play("Bakery")) {
-			play.Do("wait 10", "tap room_Bakery/door", "wait 15", "drag 900 540 1700 540", "wait 12");
+			play.Do("wait 10", "tap room_Bakery/door", "wait 15", "drag 1000 540 1500 540", "wait 12");
 			Assert.True(BurlyMask.Manager.AtWaypoint("Coffee Shop"));
 		}
 	}

@@ -39,12 +39,15 @@ namespace UnityEngine {
 		public static bool GetMouseButtonDown(int button) { return touch?.phase == TouchPhase.Began; }
 		public static bool GetMouseButtonUp(int button) { return touch?.phase == TouchPhase.Ended; }
 		public static bool GetMouseButton(int button) { return touch.HasValue && touch.Value.phase != TouchPhase.Ended; }
+		/// The project's "Mouse X"/"Mouse Y" sensitivity (Unity's Input Manager setting): a pixel of pointer
+		/// movement is a pixel of the UI camera's 1536-unit-tall view.
+		static readonly float mouseSensitivity = 1536f / Screen.height;
 		/// "Mouse X"/"Mouse Y": the pointer's movement since it was last read, so a software cursor that stood
 		/// still while the game took no input catches up with the finger.
 		public static float GetAxis(string axis) {
 			float moved = axis == "Mouse X" ? mousePosition.x - readMouse.x : mousePosition.y - readMouse.y;
 			if (axis == "Mouse X") readMouse.x = mousePosition.x; else readMouse.y = mousePosition.y;
-			return moved;
+			return moved * mouseSensitivity;
 		}
 
 		/// <summary>Presses the key in the next frame and releases it in the one after.</summary>
