@@ -206,7 +206,7 @@ public class BurlyMask : Prop {
 		if (restOnTouchEnded && !isSnapping) {
 			burlyMen.Rest();
 		}
-		if (alwaysGrowUntouchedMask) {
+		if (alwaysGrowUntouchedMask && canDrag && !processTouchButDisableDrag) {
 			StartCoroutine((touchedMask == maskLeft ? maskRight : maskLeft).GrowOverTime(defaultFadeTime));
 		}
 		// A view that peeked past the bounds pans back inside them on release

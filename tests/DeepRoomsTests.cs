@@ -28,7 +28,9 @@ public class DeepRoomsTests {
 		using (Play play = new Play("The Udrost")) {
 			var room = Play.State.GetRoomState("room_TheUdrost");
 			play.Until(() => BurlyEngine.Manager.InputManager.InputActive);
-			play.Do("wait 1", "drag 1100 500 1919 500"); // the right half pulled from its rest to the edge parts the falls
+			play.Do("wait 1", "drag 800 500 300 500", "wait 3"); // too short a pull on the left half leaves the falls shut
+			Assert.False(Object.FindObjectOfType<Waterfall>().IsOpen);
+			play.Do("drag 1100 500 1919 500"); // the right half, still at rest, pulled to the edge parts the falls
 			play.Until(() => (bool)room["raftRevealed"]);
 			play.Do("wait 1", "tap room_TheUdrost/raft");
 			play.Until(() => Play.Scene == "Sjoorm Encounter");
