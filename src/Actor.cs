@@ -30,6 +30,7 @@ public class Actor : Prop {
 	protected bool movingToPoint = false;
 
 	protected IEnumerator ieWalkTo;
+	IEnumerator ieWalk;
 
 	bool isCollidingLeft = false;
 	bool isCollidingRight = false;
@@ -197,6 +198,9 @@ public class Actor : Prop {
 		RendererColor = Color.white;
 		
 		StopAllCoroutines();
+		isMoving = false;
+		movingToPoint = false;
+		moveDirection = Vector2.zero;
 
 		walkOnPath = false;
 		walkPathPoints = null;
@@ -301,8 +305,9 @@ public class Actor : Prop {
 	}
 	
 	public void UpdateAnimator() {
-		// Steps one frame's time at vSyncCount frames per 60 Hz, e.g. 1/30 s when vSyncCount is 2.
-		animator.Update(1.0f / (60.0f / QualitySettings.vSyncCount));
+		// Steps one frame's time at vSyncCount frames per 60 Hz, e.g. 1/30 s when vSyncCount is 2;
+		// with vertical sync off (0) it steps one 60 Hz frame.
+		animator.Update(1.0f / (60.0f / Mathf.Max(1, QualitySettings.vSyncCount)));
 	}
 	
 	public void SetAnimatorSpeedMultiplier(float newMultiplier) {
@@ -507,6 +512,8 @@ public class Actor : Prop {
 	
 	public void Walk(Vector2 walkDirection, float targetY, bool flipIfNeeded = true) {
 		Rest();
+		// A walk already running stops here, so only one loop drives newPosition.
+		if (ieWalk != null) StopCoroutine(ieWalk);
 		
 		bool turningSides = false;
 		
@@ -524,7 +531,8 @@ public class Actor : Prop {
 				TurnSideComplete();
 			}
 			
-			StartCoroutine(CoWalk(walkDirection, targetY));
+			ieWalk = CoWalk(walkDirection, targetY);
+			StartCoroutine(ieWalk);
 		}
 	}
 	
@@ -579,9 +587,8 @@ public class Actor : Prop {
 				float duration = Mathf.Abs(targetPoint.x - X) / moveSpeed;
 				newPosition.y = Mathf.Lerp(newPosition.y, targetPoint.y, DeltaTime / duration);
 			} else if (movingY && !Mathf.Approximately(newPosition.y, targetY)) {
-				// Off a path y eases toward targetY by a speed-scaled factor each frame, not at a
-				// fixed rate.
-				newPosition.y = Mathf.Lerp(newPosition.y, targetY, moveSpeed * DeltaTime);
+				// Off a path y moves toward targetY at the walking speed.
+				newPosition.y = Mathf.MoveTowards(newPosition.y, targetY, moveSpeed * DeltaTime);
 			}
 			
 			newPosition.x = X + (moveSpeed * moveDirection.x * DeltaTime);

@@ -62,6 +62,7 @@ public class BurlyCursor : Prop {
 		// Should we let the OS handle the mouse pointer?
 		if (BurlyCursor.disableSoftwareCursor) { // Should we let the OS handle the pointer?
 			Cursor.visible = true; // Show the standard mouse pointer
+			Cursor.lockState = CursorLockMode.None; // Free the standard mouse pointer
 			Alpha = 0f; // Hide the custom mouse pointer
 		} else if (BurlyCursor.willHideCursor) { // Are we hiding the cursor?
 			BurlyCursor.willHideCursor = false; // Don't hide the cursor again

@@ -221,10 +221,11 @@ public class BurlyDebug : MonoBehaviour {
 		if (!isPaused) { // Is the game not paused?
 			newTimeScale -= timeChangeIncrement; // See what the new time is going to be if we decrement it
 			// Reaching or passing the minimum pauses the game instead, e.g. from 0.1 a single step
-			// reaches 0 and pauses.
+			// reaches 0 and pauses; resuming then goes back to 0.1.
 			if (newTimeScale > minTimeScale) { // Are we not going to go under the min time scale?
 				Time.timeScale = newTimeScale; // Okay, slow it down
 			} else { // Oops, the time is under the minimum
+				newTimeScale += timeChangeIncrement; // Resume at the last speed above the minimum
 				PauseGame();
 			}
 		}
@@ -232,6 +233,9 @@ public class BurlyDebug : MonoBehaviour {
 
 	// Resets the Time scale value back to normal
 	private void RestoreNormalTime() {
+		if (isPaused) { // Was the game paused with the pause key?
+			ResumeGame(); // Resume the paused audio too
+		}
 		if (!Mathf.Approximately(Time.timeScale, 1f)) {
 			Time.timeScale = 1f;
 		}

@@ -20,7 +20,7 @@ public class BurlyObject : MonoBehaviour {
 	protected Vector2 newPosition; // World point the object is held at while it moves
 	protected float moveTime;
 	protected float remainingTime;
-	protected float tempMoveSpeed = 1f; // Zero holds a running move where it is
+	protected float tempMoveSpeed = 1f;
 	protected bool isFading;
 	protected bool isVisible = true; // Cleared by Hide, set by Show
 	private bool isEnabled = true; // Cleared by Disable, set by Enable; switching the object off otherwise keeps it
@@ -365,8 +365,7 @@ public class BurlyObject : MonoBehaviour {
 	}
 
 	// One move at a time: a new one replaces the running one, whose OnCancel is dropped. It goes
-	// straight from startPosition to destPosition, or along pathPoints when given; a tempMoveSpeed
-	// of zero holds it where it is
+	// straight from startPosition to destPosition, or along pathPoints when given
 	private IEnumerator Move(Vector2 startPosition, Vector2 destPosition, List<Vector2> pathPoints, bool local, bool inWorld, float numSecs, float elapsedTime, IEnumerator OnComplete, IEnumerator OnCancel, AnimationCurve animCurve, bool restOnArrival) {
 		int id = ++moveId;
 		onCancel = OnCancel;
@@ -382,7 +381,7 @@ public class BurlyObject : MonoBehaviour {
 			newPosition = Position2D;
 			if (pctComplete >= 1f) break;
 			yield return null;
-			if (!Mathf.Approximately(tempMoveSpeed, 0f)) elapsedTime += DeltaTime;
+			elapsedTime += DeltaTime;
 		}
 		if (id == moveId) {
 			onCancel = null;

@@ -18,6 +18,8 @@ public class ParallaxLayer {
 	// Constructor
 	public ParallaxLayer(Transform layerTransform, float positionFactor, float zoomFactor, bool willMaintainVisibleSize, bool hasLensCompression, bool anchorAtBottom) {
 		layer = layerTransform;
+		singleObject = layerTransform.GetComponent<BurlyObject>();
+		groupObject = layerTransform.GetComponent<BurlyGroup>();
 		positionScale = positionFactor;
 		scaleIntensity = zoomFactor;
 		maintainVisibleSize = willMaintainVisibleSize;

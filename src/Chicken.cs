@@ -219,8 +219,8 @@ public class Chicken : Actor {
 		PlayAnimation("Chicken-Flutter_02", false);
 
 		float hopAmount = 20 * (int)facing;
-		// Converts the animation length to frames at 30 per second. Every frame this loop runs is
-		// one yielded rendered frame, so the timing follows the real frame rate.
+		// Converts the animation length to frames at 30 per second. Each step waits one such
+		// frame, so the hops keep to the animation at any frame rate.
 		int numFrames = (int)(AnimLength * 30.0f);
 		for (int i = 1; i <= numFrames; i++) {
 			// Jumps 20 units on frames 9, 13, 17, 21 and 25, so a full flutter moves 100 units if
@@ -228,7 +228,7 @@ public class Chicken : Actor {
 			if (i == 9 || i == 13 || i == 17 || i == 21 || i == 25) {
 				Position = new Vector3(X + hopAmount, Y, Z);
 			}
-			yield return null;
+			yield return new WaitForSeconds(1f / 30f);
 		}
 
 

@@ -43,7 +43,7 @@ public class ChickenShed : Room
                                                      5,         // Wheelbarrow
                                                     325 };      // Assorted junk
     /// <summary>
-    /// An unshuffled copy of the zones, taken before chickens are placed.
+    /// The zones in the order the chickens were placed in them.
     /// </summary>
     List<float>         chickXZones;                            // Used to match up chicks & chickens to render at start
     /// <summary>
@@ -181,8 +181,8 @@ public class ChickenShed : Room
 
     void InstantiateChickens ()
     {
-        // Copied before the loop below removes entries from chickenXZones.
-        chickXZones = new List<float>(chickenXZones);
+        // Filled as the zones are picked below, so each entry matches chickenPositions.
+        chickXZones = new List<float>();
         
         int chickenCount = chickenXZones.Count;
         chickens = new Chicken[chickenCount];
@@ -199,6 +199,7 @@ public class ChickenShed : Room
             // Pick a random chicken placement and remove from pool so it's not re-used
             int chickenXZoneSelected = Random.Range(0, chickenXZones.Count);
             float chickenXZoneValue = chickenXZones[chickenXZoneSelected];
+            chickXZones.Add(chickenXZoneValue);
             // Removing the pick means each zone holds exactly one chicken.
             chickenXZones.RemoveAt(chickenXZoneSelected);
 

@@ -59,6 +59,7 @@ public class CursorInputModule : PointerInputModule {
             // Simulate a pointer exit.
             else {
                 ExecuteEvents.ExecuteHierarchy(lastSelectedObject, pointer, ExecuteEvents.pointerExitHandler);
+                lastSelectedObject = null;
                 pointer.selectedObject = null;
                 pointer.pointerPress = null;
                 pointer.rawPointerPress = null;

@@ -497,7 +497,8 @@ public class DXMan : Prop
     /// <returns>Returns null if the specified line cannot be found.</returns>
     public string GetLine(string lineCode)
     {
-        return dxScript.GetLine(lineCode).Text;
+        DXLine dxLine = dxScript.GetLine(lineCode);
+        return dxLine != null ? dxLine.Text : null;
     }
 
     /// <summary>
@@ -594,6 +595,9 @@ public class DXMan : Prop
                 taglessLine = taglessLine.Remove(lengthStartIndex, lengthEndIndex + 1);
                 pauseStartIndex = lineText.IndexOf(leftBracket);
             }
+            // The characters and their count are those shown, without the pause commands.
+            lineCharacters = taglessLine.ToCharArray();
+            numChars = lineCharacters.Length;
         }
 
         // Pauses before the already-revealed prefix are dropped. The keys are sorted, so the loop
@@ -624,9 +628,7 @@ public class DXMan : Prop
         if (!scriptedAdvance && inputMan.IsBeingTouched)
             ignoreFirstTouch = true;
 
-        // numChars is counted before pause commands are removed, so brackets and their numbers
-        // still count toward the target length. The loop ends only when maxVisibleCharacters lands
-        // exactly on it.
+        // The loop ends only when maxVisibleCharacters lands exactly on numChars.
         while (textMesh.maxVisibleCharacters != numChars)
         {
             // Increment Time
@@ -711,6 +713,8 @@ public class DXMan : Prop
                             elapsedPauseTime += DeltaTime;
                             yield return null;
                         }
+                        // This character has had its pause; frames that show no new one skip it.
+                        newVisibleCharacters = 0;
                     }
                     else if (newVisibleCharacters < lineCharacters.Length &&
                         lineCharacters[newVisibleCharacters] == '”')

@@ -323,13 +323,13 @@ public class FishingVillage : Room {
 		if (!newTargetDoor.IsOpen) {
 			// Touching a different door cancels the current approach and closes that door first;
 			// the new approach then starts in the same call.
-			if (approachingDoor && targetDoor != newTargetDoor) { StartCoroutine(StopApproachingDoor()); }
+			if (approachingDoor && targetDoor != newTargetDoor) { StartCoroutine(StopApproachingDoor(targetDoor)); }
 			if (!approachingDoor) {
 				approachingDoor = true;
 				targetDoor = newTargetDoor;
 				// On arrival EnterRorbu loads the interior; if the walk is interrupted,
 				// StopApproachingDoor closes the door again.
-				StartCoroutine(burlyMask.MoveToPoint(targetDoor.X, targetDoor.X, EnterRorbu(), StopApproachingDoor()));
+				StartCoroutine(burlyMask.MoveToPoint(targetDoor.X, targetDoor.X, EnterRorbu(), StopApproachingDoor(targetDoor)));
 				if (targetDoor != chickenShedDoor) {
 					StartCoroutine(targetDoor.Open());
 				} else {
@@ -404,13 +404,14 @@ public class FishingVillage : Room {
 		}
 	}
 	
-	IEnumerator StopApproachingDoor() {
+	// Closes the door it is given, which stays the one approached even once another is chosen.
+	IEnumerator StopApproachingDoor(Door door) {
 		approachingDoor = false;
 		
 		// Waits for any open animation to finish so Close does not fight it.
-		while (targetDoor.IsAnimating) { yield return null; }
-		if (targetDoor != chickenShedDoor) {
-			StartCoroutine(targetDoor.Close());
+		while (door.IsAnimating) { yield return null; }
+		if (door != chickenShedDoor) {
+			StartCoroutine(door.Close());
 		} else {
 			StartCoroutine(chickenShedDoor.Close());
 		}

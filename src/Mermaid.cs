@@ -69,6 +69,8 @@ public class Mermaid : Actor {
         hasRisen = true;
         atHighWaypoint = risenHigh;
         Show();
+        // Undoes the -1 Y scale that DiveComplete applies, as CoRise does.
+        if (LocalYScale < 0f) LocalYScale = 1f;
     }
 
     //! Rise onto the stage at the default water level with a default time.

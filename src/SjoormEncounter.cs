@@ -518,6 +518,7 @@ public class SjoormEncounter : Room
 
 	private IEnumerator ieEndMountainMovement = null;
 	private IEnumerator ieMoveMountains = null;
+	private IEnumerator ieRotateCursor = null;
 	private IEnumerator ieStartMenPaddling = null;
 	private IEnumerator ieTurnLeft = null;
 	private IEnumerator ieTurnRight = null;
@@ -1562,6 +1563,8 @@ public class SjoormEncounter : Room
 
 			yield return null;
 		}
+
+		ieRotateCursor = null;
 	}
 
 	private IEnumerator MoveMountains()
@@ -1604,7 +1607,12 @@ public class SjoormEncounter : Room
 				mountains.X -= 100f * Time.deltaTime;
 				cloudsGroup.X -= 65f * Time.deltaTime;
 
-				StartCoroutine(RotateCursorDuringMountainMovement());
+				// One rotation watch at a time; it ends when input goes off and is started again here.
+				if(ieRotateCursor == null)
+				{
+					ieRotateCursor = RotateCursorDuringMountainMovement();
+					StartCoroutine(ieRotateCursor);
+				}
 			}
 
 			yield return null;
@@ -2851,8 +2859,7 @@ public class SjoormEncounter : Room
 
 		StartCoroutine(fogBG.FadeTo(0.75f, transTime, burlyCurves.EaseIn));
 		StartCoroutine(fogBG_BottomFill.FadeTo(0.75f, transTime, burlyCurves.EaseIn));
-		// The X component is taken from the fill's position, not its scale.
-		StartCoroutine(fogBG_BottomFill.ScaleTo(new Vector3(fogBG_BottomFill.X, 7.12f, 1f), transTime, burlyCurves.EaseIn));
+		StartCoroutine(fogBG_BottomFill.ScaleTo(new Vector3(fogBG_BottomFill.LocalXScale, 7.12f, 1f), transTime, burlyCurves.EaseIn));
 		StartCoroutine(fogBG_BottomFill.MoveTo(new Vector2(fogBG_BottomFill.X, fogBG_BottomFill.Y - 200f), transTime, burlyCurves.EaseIn));
 
 		forestBeach.Enable();

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Analytics;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System;
 using System.IO;
@@ -923,9 +924,17 @@ public class StateMan : MonoBehaviour
 
         if ( Convert.ToInt32( fileStream.Length ) > 0 )
         {
-            roomState = ( Dictionary<string, Dictionary<string, object>> )binaryFormatter.Deserialize( fileStream );
+            // A save that can't be read leaves the fresh state in place, and loadSuccessful unset
+            // keeps it from being written over.
+            try
+            {
+                roomState = ( Dictionary<string, Dictionary<string, object>> )binaryFormatter.Deserialize( fileStream );
 
-            roomState [ strSettings ] [ "loadSuccessful" ] = true;
+                roomState [ strSettings ] [ "loadSuccessful" ] = true;
+            }
+            catch ( SerializationException )
+            {
+            }
         }
 
         fileStream.Close();
@@ -1128,7 +1137,8 @@ public class StateMan : MonoBehaviour
 		adventureCode += adventure;
 
         bool noBookExists = true;
-        for ( int i = 0; i < NumAdventures; i++ )
+        // The shelf holds twelve books; later adventures are counted but not shelved.
+        for ( int i = 0; i < NumAdventures && i < 12; i++ )
         {
             if ( adventureCode == ( string )shelfBooks[ "Book" + ( i + 1 ) + "Code" ] )
             {

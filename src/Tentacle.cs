@@ -27,6 +27,7 @@ public class Tentacle : Actor {
     private bool        grabbingAll             = false;
     private bool        hasGrabbed              = false;
     private bool        isBeingHeld             = false;
+    private bool        isBraveHold             = false;
     private bool        isSlapping              = false;
     private bool        waitToWithdraw          = false;
     private IEnumerator ieSlap;
@@ -241,6 +242,7 @@ public class Tentacle : Actor {
 
             }
             isBeingHeld = true;
+            isBraveHold = braveHold;
             if (braveHold) {
                 SetAnimatorTrigger("BraveHold");
                 yield return(StartCoroutine(WaitForAnimatorState("Kraken-Tentacle-BraveHold")));
@@ -254,8 +256,8 @@ public class Tentacle : Actor {
 
     public IEnumerator ReleaseHold() {
         SetAnimatorTrigger("ReleaseHold");
-        // Always waits on the BraveHold animation, even after a MenHold.
-        yield return(StartCoroutine(WaitForAnimationToFinish("Kraken-Tentacle-BraveHold")));
+        // Waits on the animation of the hold that was started.
+        yield return(StartCoroutine(WaitForAnimationToFinish(isBraveHold ? "Kraken-Tentacle-BraveHold" : "Kraken-Tentacle-MenHold")));
         isBeingHeld = false;
     }
 }

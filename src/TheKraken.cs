@@ -1275,7 +1275,7 @@ public class TheKraken : Room {
 		StartCoroutine(hastyBeard.WalkTo(hastyBeard.X + dragAmount, 2.5f));
 		StartCoroutine(steadyBeard.WalkTo(steadyBeard.X + dragAmount, 2.5f));
 
-		StartCoroutine(oppositeTentacle.MoveTo(new Vector2(heldTentacle.X + dragAmount, oppositeTentacle.Y), 2.5f, false));
+		StartCoroutine(oppositeTentacle.MoveTo(new Vector2(oppositeTentacle.X + dragAmount, oppositeTentacle.Y), 2.5f, false));
 		StartCoroutine(heldTentacle.MoveTo(new Vector2(heldTentacle.X - dragAmount, heldTentacle.Y), 2.5f, false));
 
 		yield return new WaitForSeconds(1f);
@@ -1289,7 +1289,7 @@ public class TheKraken : Room {
 		kraken.TieTentacles();
 
 		braveBeard.Show();
-		hastyBeard.ForwardAnimation();
+		highActor.ForwardAnimation();
 		braveBeard.Position2D = burlyVictoryWaypoints[1];
 
 		if(highActor == hastyBeard) {

@@ -193,7 +193,7 @@ public class TheSeals : Room {
         burlyMask.additionalTouchEvent = SpellControl;
         burlyMask.snapBurlyMenToWaypoints = true;
         // These cut speeds to 0.8, 0.6 and 0.4 of their values. ResetMenFromSpellState divides by
-        // 1.5 and 1.25 and leaves steady alone, so the speeds are not restored exactly.
+        // the same factors, so the speeds are restored.
         // burlyMen.MoveSpeed is reset to its default at the end of the break ending.
         hastyBeard.MoveSpeed *= 0.8f;
         braveBeard.MoveSpeed *= 0.6f;
@@ -302,8 +302,9 @@ public class TheSeals : Room {
     }
     
     private void ResetMenFromSpellState () {
-        hastyBeard.MoveSpeed /= 1.5f;
-        braveBeard.MoveSpeed /= 1.25f;
+        hastyBeard.MoveSpeed /= 0.8f;
+        braveBeard.MoveSpeed /= 0.6f;
+        steadyBeard.MoveSpeed /= 0.4f;
         burlyMen.SetBurlyOrder(BurlyMen.Order.SteadyBraveHasty);
         burlyMask.randomizeBurlyMen = true;
         
@@ -350,10 +351,9 @@ public class TheSeals : Room {
         float distanceToMidScene = 4096.5f;
         while (totalValidMovement < distanceToMidScene) {
             if (burlyMask.MaskLeft.AtMax && burlyMask.MaskRight.NearMax) totalValidMovement += camera.MoveSpeed * DeltaTime;
-            // Here the Lerp fraction runs from 1 at 1365.5 down to about 0.33 at 4096.5, because
-            // the span is divided by the whole 4096.5 and not the 2731 actually travelled. So the
-            // color reaches about two thirds of the way to surfaceBGColor, not all of it.
-            camera.SetColor(Color.Lerp(surfaceBGColor, midBGColor, (distanceToMidScene - (totalValidMovement - distanceToBigSpell))/(distanceToMidScene)));
+            // Here the Lerp fraction runs from 1 at 1365.5 down to 0 at 4096.5, over the 2731
+            // travelled, so the color reaches surfaceBGColor.
+            camera.SetColor(Color.Lerp(surfaceBGColor, midBGColor, (distanceToMidScene - totalValidMovement)/(distanceToMidScene - distanceToBigSpell)));
             yield return null;
         }
         // Past this distance the spell can no longer be broken. The next hard-left drag starts the

@@ -194,8 +194,8 @@ public class Troll : Actor {
             StartCoroutine(camera.Shake(cameraShakeAmount, camera.MoveSpeed, true));
             StartCoroutine(dxMan.Shake(cameraShakeAmount, camera.MoveSpeed, true));
         }
-        // Zeroing tempMoveSpeed on each footstep pauses movement until StopShakingCamera restores
-        // it.
+        // tempMoveSpeed is zeroed on each footstep and set back by StopShakingCamera; a walk in
+        // progress keeps its pace, as RampDownShakeAmount over its RemainingTime expects.
         tempMoveSpeed = 0f;
     }
     //! Ramp down the shaking.
@@ -218,7 +218,7 @@ public class Troll : Actor {
     public void StopShakingCamera() {
         camera.StopShaking();
         dxMan.StopShaking();
-        // Restores movement after footsteps set tempMoveSpeed to zero.
+        // Sets back what the footsteps zeroed.
         tempMoveSpeed = moveSpeed;
         ResetShakeAmount();
     }

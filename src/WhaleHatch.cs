@@ -89,8 +89,8 @@ public class WhaleHatch : Room
 			StartCoroutine(WaitForPullyThingApproach());
 
 		waterSpoutObject.LocalScale = new Vector3(camera.ScaleFactor, camera.ScaleFactor, 1.0f);
-		// Scales the vertical offset by the same factor as the scale; this runs on every entry, so
-		// the offset compounds across visits.
+		// Scales the vertical offset by the same factor as the scale; each entry loads the room
+		// anew, so this scales the scene's own offset once.
 		waterSpoutObject.Y *= camera.ScaleFactor;
 		waterSpoutObject.Disable();
 

@@ -136,7 +136,8 @@ public class WhaleInterior : Room
 		
 		if ((bool)roomState["pickedUpBarrels"])
 		{
-			StartCoroutine(PickUpBarrels());
+			barrels.Hide();
+			burlyMen.ShowBarrels();
 		}
 		
 		if (!stateMan.FirstAdventure)
@@ -577,7 +578,7 @@ public class WhaleInterior : Room
 	private IEnumerator MoveForegroundCod(Cod cod)
 	{
 		// randomly flip the cod if its x position is inside of its bounds
-		if (((cod.LocalScale.x < 0f) && (cod.X > (foregroundCodXBoundaries.y - cod.StrokeDistance))) || ((cod.LocalScale.x > 0f) && (cod.X < (foregroundCodXBoundaries.x - cod.StrokeDistance)))) // currently facing left AND at right edge OR currently facing right AND at left edge
+		if (((cod.LocalScale.x < 0f) && (cod.X > (foregroundCodXBoundaries.y - cod.StrokeDistance))) || ((cod.LocalScale.x > 0f) && (cod.X < (foregroundCodXBoundaries.x + cod.StrokeDistance)))) // currently facing left AND at right edge OR currently facing right AND at left edge
 		{
 			cod.Flip();
 		}
@@ -677,8 +678,7 @@ public class WhaleInterior : Room
 	// Barrels
 	private IEnumerator PickUpBarrels()
 	{
-		// The guard makes repeated calls harmless. OnEnter also uses this to restore the carried
-		// barrels from saved state without playing the pickup twice.
+		// The guard makes repeated calls harmless.
 		if (!(bool)roomState["pickedUpBarrels"])
 		{
 			barrels.PlayPickUpSound();
@@ -916,10 +916,9 @@ public class WhaleInterior : Room
 	private void PositionMenAroundFire()
 	{
 		burlyMen.HastyBeard.Position2D = burlyMask.BurlyWaypoints["Fire"][2];
-		// Random.value lies in [0, 1], so the cast almost always truncates to 0 and randomInt is
-		// 1; it reaches 2 only when Random.value returns exactly 1. BraveBeard then takes
-		// whichever of slots 0 and 1 SteadyBeard did not, and HastyBeard always takes slot 2.
-		int randomInt = 1 + (int)Random.value;
+		// SteadyBeard takes slot 0 or 1 at random, BraveBeard the other, and HastyBeard always
+		// takes slot 2.
+		int randomInt = Random.Range(0, 2);
 		burlyMen.SteadyBeard.Position2D = burlyMask.BurlyWaypoints["Fire"][randomInt];
 		
 		if (randomInt == 1)

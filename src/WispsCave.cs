@@ -1070,6 +1070,12 @@ public class WispsCave : Room
             sparklesInterior[i].Hide();
         }
 
+        ieAnimateSparkles = SparklesAnimation(sparklesInterior);
+        ieMoveSparklesWithCamera = MoveSparklesWithCamera(sparklesInteriorGroup);
+
+        StartCoroutine(ieAnimateSparkles);
+        StartCoroutine(ieMoveSparklesWithCamera);
+
         backDoorGroup.SetActive(false);
         seaWater.Disable();
 
@@ -1169,7 +1175,7 @@ public class WispsCave : Room
             // Touch ended with the mask centre already on the active wisp (camera moving toward
             // it): the men regroup there but the wisps keep their roles, so no swap.
             if ((camera.IsMoving && camera.MoveDirection == Vector2.left && Mathf.Approximately(Mathf.Ceil(maskLeft.CenterPoint.x), Mathf.Ceil(leftWisp.X)))
-                || (camera.MoveDirection == Vector2.right && Mathf.Approximately(Mathf.Ceil(maskRight.CenterPoint.x), Mathf.Ceil(leftWisp.X))))
+                || (camera.IsMoving && camera.MoveDirection == Vector2.right && Mathf.Approximately(Mathf.Ceil(maskRight.CenterPoint.x), Mathf.Ceil(leftWisp.X))))
             {
                 StartCoroutine(WispOnTouchEnded(false));
             }
@@ -1856,6 +1862,8 @@ public class WispsCave : Room
         ieMoveSparklesWithCamera = null;
 
         burlyMask.restOnTouchEnded = true;
+        // The next scene sets its own bounds, which hold again from here.
+        camera.ignoreBounds = false;
 
         StartCoroutine(ieNextScene);
     }

@@ -26,6 +26,29 @@ public class IslandRoomsTests {
 	}
 
 	[Fact]
+	public void TheTrollWalksOnThroughHisFootstepsAndAManTurnedBackWalksOnlyTheNewWay() {
+		using (Play play = new Play("Troll Island")) {
+			play.Until(Room("room_TrollIsland", "arrivedAtIsland"));
+			Troll troll = UnityEngine.Object.FindObjectOfType<Troll>();
+			float x = troll.X;
+			troll.StartCoroutine(troll.WalkTo(x + 300));
+			play.Do("wait 0.5");
+			troll.ShakeCamera(); // a footstep of his walk
+			play.Do("wait 3");
+			Assert.Equal(x + 300, troll.X, 1);
+			Actor man = BurlyMen.Manager.BraveBeard;
+			man.WalkOnPath = false;
+			man.Walk(Vector2.right, man.Y - 100); // down the beach
+			play.Do("wait 0.2");
+			float y = man.Y;
+			man.Walk(Vector2.left, y); // back along at this height
+			play.Do("wait 0.3");
+			Assert.True(y < -260);
+			Assert.Equal(y, man.Y, 1);
+		}
+	}
+
+	[Fact]
 	public void WispsLeadThroughTheLeftTunnelOffTheCliffToTheSjoorm() {
 		using (Play play = new Play("Wisps Cave")) {
 			string room = "room_WispsCave";

@@ -101,6 +101,23 @@ public class MenuTests {
 		}
 	}
 
+	[Fact]
+	public void ALinePausesOnceAtEachStopAndEndsAtItsLastShownCharacter() {
+		using (Play play = new Play()) {
+			DXMan dx = DXMan.Manager;
+			dx.LoadDXFile("PauseMenu");
+			BurlyDX.DXLine line = new BurlyDX.DXLine();
+			line.InitLine(SimpleJSON.JSON.Parse("{\"lineCode\": \"TEST_0001\", \"line\": \"A.BC[0.5]DE\", \"xZone\": \"Center\", \"yZone\": \"Top\", \"position\": 150}"));
+			dx.DXSpeed = 20; // a character every other frame
+			dx.StartCoroutine(dx.Say(line));
+			// Six characters (0.2 s), the full stop's pause (1/6 s) and the bracketed half second
+			play.Do("wait 0.95");
+			Assert.True(dx.CanSetLanguage); // the line is complete and waits for a touch
+			Assert.Equal(6, GameObject.Find("UI/DXMan/textMesh").GetComponent<TextMeshPro>().maxVisibleCharacters);
+			play.Do("key Space", "wait 2");
+		}
+	}
+
 	static System.Collections.IEnumerator Say(DXMan dx, string code, System.Action done) {
 		yield return dx.StartCoroutine(dx.Say(code));
 		done();

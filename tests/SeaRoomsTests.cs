@@ -23,6 +23,31 @@ public class SeaRoomsTests {
 	}
 
 	[Fact]
+	public void KrakenHeldDownByEachTentacleInTurnIsTamedAndGoesToTheUdrost() {
+		using (Play play = new Play("The Kraken")) {
+			Kraken kraken = UnityEngine.Object.FindObjectOfType<Kraken>();
+			InputMan input = BurlyEngine.Manager.InputManager;
+			play.Until(() => input.InputActive);
+			play.Do("drag 1400 540 1600 540", "wait 3", "drag 1900 540 100 540");
+			float left = kraken.LeftTentacle.X, right = kraken.RightTentacle.X;
+			Func<Tentacle, bool> slapping = tentacle => input.InputActive && tentacle.GetComponent<BoxCollider2D>().enabled && !tentacle.IsBeingHeld;
+			for (int i = 0; i < 2; i++) { // a finger held on a slapping tentacle keeps it down
+				for (int frame = 0; frame < 6000 && !slapping(kraken.LeftTentacle) && !slapping(kraken.RightTentacle); frame++) {
+					play.Do("wait 0.0166667");
+					if (frame % 30 == 0 && DXMan.Manager.DisplayingLine) play.Do("key Space");
+				}
+				play.Do("hold room_TheKraken/kraken/" + (slapping(kraken.LeftTentacle) ? "leftTentacle" : "rightTentacle") + " 1.2");
+			}
+			play.Until(() => play.Printed("KRT2_0001") > 0);
+			Assert.Equal(left + 75, kraken.LeftTentacle.X, 1); // both tentacles were dragged in to be tied
+			Assert.Equal(right - 75, kraken.RightTentacle.X, 1);
+			play.Until(() => Play.Scene != "The Kraken");
+			Assert.True((bool)Play.State.VisitedPaths["tamedKraken"]);
+			Assert.Equal("The Udrost", Play.Scene);
+		}
+	}
+
+	[Fact]
 	public void KrakenThatGrabsABrotherThreeTimesSubmergesThemAndGoesToTheSeals() {
 		using (Play play = new Play("The Kraken")) {
 			Kraken kraken = UnityEngine.Object.FindObjectOfType<Kraken>();

@@ -63,6 +63,28 @@ public class ShopRoomsTests {
 	}
 
 	[Fact]
+	public void AFlutterHopsWithItsAnimationAndHatchedChicksStandByTheirChickens() {
+		using (Play play = new Play()) {
+			Play.State.VisitedPaths["numChicks"] = 5;
+			Play.State.LoadAndActivateRoom("Chicken Shed");
+			play.Until(() => Play.Scene == "Chicken Shed");
+			float[] zones = { -985, -655, -325, 5, 325 };
+			System.Func<float, float> zone = x => zones.OrderBy(z => Mathf.Abs(z - x)).First();
+			Chicken[] chickens = Object.FindObjectsOfType<Chicken>();
+			foreach (Chick chick in Object.FindObjectsOfType<Chick>()) {
+				Chicken chicken = chickens.Single(c => c.Z - 50 == chick.Z); // each chick stands in front of its chicken
+				Assert.Equal(zone(chicken.X), zone(chick.X));
+			}
+			play.Do("wait 5", "tap " + chickens[0].name);
+			float x = chickens[0].X;
+			play.Do("wait 0.2");
+			Assert.Equal(x, chickens[0].X); // the first hop is on the flutter's ninth frame at 30 a second
+			play.Do("wait 1");
+			Assert.Equal(100, Mathf.Abs(chickens[0].X - x), 1); // five hops of 20
+		}
+	}
+
+	[Fact]
 	public void ChickenShedCowTalksOnceAndTheEggsStayForTheNextVisit() {
 		using (Play play = new Play("Chicken Shed")) {
 			play.Do("wait 10", "tap room_ChickenShed/cow", "wait 6");

@@ -11,6 +11,7 @@ public class SjoormRoomsTests {
 			play.Until(() => Play.Scene == "Sjoorm Encounter" && BurlyEngine.Manager.InputManager.InputActive);
 			play.Do("wait 1", "drag 1600 540 1900 540"); // a look to the right sets the men paddling into the fog
 			play.Until(() => (bool)Play.State.GetValue("SjoormEncounter", "arrivedAtForest"));
+			Assert.Equal(1f, GameObject.Find("room_SjoormEncounter/fogBG_BottomFill").transform.localScale.x); // the fog below keeps its width
 			Assert.Equal(1, play.Printed("SJAB_0008"));
 			Assert.True((bool)Play.State.VisitedPaths["sjoormAbove"]);
 			Assert.True((bool)Play.State.VisitedScenes["SjoormAbove"]);

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -40,6 +41,32 @@ public class StartTests {
 	}
 
 	[Fact]
+	public void AnUnreadableSaveLeavesTheGameToStartFresh() {
+		using (Play play = new Play()) {
+			Player.Reset(); // the game stops
+			File.WriteAllBytes(Path.Combine(play.SaveFolder, "burlySave.burly"), new byte[] { 0, 1, 0, 0 }); // a save cut short
+			Start.Boot("Main Menu");
+			Assert.Equal("Main Menu", Play.Scene);
+			Assert.True(Play.State.FirstAdventure);
+		}
+	}
+
+	[Fact]
+	public void AdventuresPastTheTwelveBooksOnTheShelfStillComplete() {
+		using (Play play = new Play()) {
+			for (int i = 1; i <= 12; i++) Play.State.ShelfBooks["Book" + i + "Code"] = "code" + i;
+			Play.State.GameSettings["numAdventures"] = 12;
+			for (int i = 0; i < 2; i++) { // two more adventures, each a different way
+				Play.State.VisitedScenes["TheDraug"] = true;
+				Play.State.VisitedScenes["SjoormBelow"] = i == 1;
+				Play.State.AdventureComplete();
+			}
+			Assert.Equal(14, Play.State.NumAdventures);
+			Assert.Equal("code12", Play.State.ShelfBooks["Book12Code"]);
+		}
+	}
+
+	[Fact]
 	public void DebugKeysChangeTimeSoundAndReloadTheRoomInATestBuild() {
 		using (Play play = new Play(engine: Play.EngineWith("testBuild"))) {
 			play.Do("key F");
@@ -55,6 +82,10 @@ public class StartTests {
 			Assert.Equal(0f, Time.timeScale);
 			play.Do("key P");
 			Assert.Equal(1f, Time.timeScale);
+			for (int i = 0; i < 10; i++) play.Do("key S"); // slowed down step by step until it stops
+			Assert.Equal(0f, Time.timeScale);
+			play.Do("key P");
+			Assert.Equal(0.1f, Time.timeScale, 3); // resumes at the last speed it ran at
 			GameObject room = GameObject.Find("room_MainMenu");
 			play.Do("key X", "wait 3");
 			Assert.NotSame(room, GameObject.Find("room_MainMenu"));
@@ -84,6 +115,9 @@ public class StartTests {
 			Vector3 mouse = Input.mousePosition;
 			play.Do(System.FormattableString.Invariant($"drag {mouse.x} {mouse.y} {mouse.x - 200} {mouse.y}"));
 			Assert.Equal(x - 200 * 1536f / 1080, cursor.X, 1); // a pixel is 1536 / 1080 units of the UI camera's view
+			BurlyCursor.disableSoftwareCursor = true; // a platform that uses its own pointer frees it
+			play.Do("wait 0.1");
+			Assert.Equal(CursorLockMode.None, Cursor.lockState);
 		}
 	}
 }

@@ -21,6 +21,9 @@ public class UnderwaterRoomsTests {
 			for (int i = 0; i < 10; i++) play.Do("wait 10", "key Space"); // the kraken, the seals and the men made seals
 			play.Do("wait 15", "drag 1300 540 1900 540", "wait 2"); // the mask opens
 			for (int i = 0; i < 13; i++) play.Do("drag 1600 540 1900 540"); // swimming on, held open, the view widens
+			play.Until(() => play.Printed("BRNA_0001") > 0, "wait 0.1");
+			BurlyMen men = BurlyMen.Manager; // out of the spell, each man has his own speed back
+			Assert.Equal(new[] { 175f, 175f, 175f }, new[] { men.SteadyBeard.MoveSpeed, men.BraveBeard.MoveSpeed, men.HastyBeard.MoveSpeed });
 			play.Until(() => Play.Scene == "Sjoorm Encounter");
 			Assert.True((bool)Play.State.VisitedPaths["sealsSpellBreak"]);
 			Assert.True((bool)Play.State.VisitedScenes["TheSeals"]);

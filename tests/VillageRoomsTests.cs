@@ -26,6 +26,31 @@ public class VillageRoomsTests {
 	}
 
 	[Fact]
+	public void ADoorChosenWhileAnotherOpensIsTheOneTakenAndTheOtherCloses() {
+		using (Play play = new Play("Bakery")) {
+			play.Do("wait 10", "tap room_Bakery/door", "wait 15");
+			Door coffeeShop = GameObject.Find("room_FishingVillage/coffeeShopDoor").GetComponent<Door>();
+			play.Do("tap room_FishingVillage/coffeeShopDoor", "wait 0.2", "tap room_FishingVillage/blacksmitheryDoor", "wait 2");
+			Assert.False(coffeeShop.IsOpen);
+			play.Do("wait 8");
+			Assert.Equal("Blacksmithery", Play.Scene);
+		}
+	}
+
+	[Fact]
+	public void ALayerAddedWhilePlayingFollowsTheCameraAnchoredAtItsBottom() {
+		using (Play play = new Play("Fishing Village")) {
+			play.Do("wait 3");
+			GameObject layer = new GameObject("layer");
+			layer.AddComponent<Prop>();
+			Object.FindObjectOfType<BurlyParallax>().AddLayer(layer.transform, 0.5f, 1f, false, true, true);
+			BurlyCamera.Manager.X += 100;
+			play.Do("wait 1");
+			Assert.Equal(0.5f * BurlyCamera.Manager.X, layer.transform.position.x, 1); // at half the camera's pace
+		}
+	}
+
+	[Fact]
 	public void BackFromTheBakeryADragRightWalksOnToTheCoffeeShop() {
 		using (Play play = new Play("Bakery")) {
 			play.Do("wait 10", "tap room_Bakery/door", "wait 15", "drag 1000 540 1500 540", "wait 12");

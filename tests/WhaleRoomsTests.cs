@@ -27,6 +27,17 @@ public class WhaleRoomsTests {
 	}
 
 	[Fact]
+	public void BarrelsPickedUpOnAnEarlierVisitStayWithTheMen() {
+		using (Play play = new Play()) {
+			Play.State.SetValue("WhaleInterior", "pickedUpBarrels", true);
+			Play.State.LoadAndActivateRoom("Whale Interior");
+			play.Until(() => Play.Scene == "Whale Interior");
+			play.Do("wait 2");
+			Assert.False(UnityEngine.Object.FindObjectOfType<Barrels>().IsVisible);
+		}
+	}
+
+	[Fact]
 	public void WithoutBarrelsTheCordBlowsTheMenOutOfTheSpoutToTheKraken() {
 		using (Play play = new Play("Whale Hatch")) {
 			// Walking over to the cord brings on the talk about the way out, then the cord can be pulled
