@@ -88,14 +88,14 @@ public class RainStorm : Prop {
 	/// 1920 by 1080 texture.
 	/// </summary>
 	private void ResolutionUpdate() {
-		float num = this.uiCamera.Height * this.uiCamera.Camera.aspect;
+		float viewWidth = this.uiCamera.Height * this.uiCamera.Camera.aspect;
 		// A created texture must be released before its size or anti-aliasing can change.
 		if(this.stormTexture.IsCreated()) {
 			this.stormTexture.DiscardContents();
 			this.stormTexture.Release();
 		}
 		this.stormTexture.height = Screen.height;
-		this.stormTexture.width = Mathf.RoundToInt((float)this.stormTexture.height * this.uiCamera.Camera.aspect);
+		this.stormTexture.width = Mathf.RoundToInt(this.stormTexture.height * this.uiCamera.Camera.aspect);
 		this.stormTexture.antiAliasing = QualitySettings.antiAliasing;
 		// Unity reports anti-aliasing off as 0, but a render texture needs at least 1 sample.
 		if(QualitySettings.antiAliasing != 0) {
@@ -106,9 +106,9 @@ public class RainStorm : Prop {
 		}
 		this.stormTexture.Create();
 		this.rainGradient.Y = this.uiCamera.OrthographicSize;
-		this.rainGradient.LocalXScale = num / this.rainGradientWidth;
+		this.rainGradient.LocalXScale = viewWidth / this.rainGradientWidth;
 		this.rainGradient.LocalYScale = this.uiCamera.Height / this.rainGradientHeight;
-		this.stormQuad.LocalScale2D = new Vector2(num, this.uiCamera.Height);
+		this.stormQuad.LocalScale2D = new Vector2(viewWidth, this.uiCamera.Height);
 		this.stormMask.LocalScale2D = this.stormQuad.LocalScale2D;
 		this.stormCamera.targetTexture = this.stormTexture;
 		this.stormCamera.orthographicSize = this.uiCamera.OrthographicSize;
@@ -201,7 +201,7 @@ public class RainStorm : Prop {
 				timeRemaining = this.sfxRainStart.clip.length - this.sfxRainStart.time;
 			}
 			while(timeRemaining > 4f * DeltaTime);
-			double scheduleTime = AudioSettings.dspTime + (double)timeRemaining;
+			double scheduleTime = AudioSettings.dspTime + timeRemaining;
 			this.sfxRainLoop.PlayScheduled(scheduleTime);
 			this.sfxRainShieldLoop.PlayScheduled(scheduleTime);
 			// The shield loop starts silent and is faded up later by FadeInShieldLoop or

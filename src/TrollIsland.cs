@@ -185,7 +185,7 @@ public class TrollIsland : Room
 
         if (stateMan.PreviousRoom == "WhaleInterior")
         {
-            bool sceneDavdancesWithNymphsHaveBeenViewed = (bool)stateMan.VisitedPaths["waitedWithNymphs"];
+            bool sceneDancesWithNymphsHaveBeenViewed = (bool)stateMan.VisitedPaths["waitedWithNymphs"];
         }
         
         // Re-entry resumes from the furthest flag that is set, in the order arrivedAtIsland,
@@ -773,8 +773,7 @@ public class TrollIsland : Room
 
         StartCoroutine(WalkMenToTrollReveal());
         StartCoroutine(burlyMask.PanCameraTo(camTrollRevealWaypoint, false));
-        IEnumerator maintainCameraY = MaintainCameraY();
-        StartCoroutine(maintainCameraY);
+        StartCoroutine(MaintainCameraY());
 
         yield return new WaitForSeconds(0.2f);
 
