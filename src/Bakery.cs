@@ -32,8 +32,8 @@ public class Bakery : Room
 	{
 		base.Start();
 
-		((Component)baker).GetComponent<TouchListener>().OnTouch = OnTouch_Baker;
-		((Component)door).GetComponent<TouchListener>().OnTouch = OnTouch_Door;
+		baker.GetComponent<TouchListener>().OnTouch = OnTouch_Baker;
+		door.GetComponent<TouchListener>().OnTouch = OnTouch_Door;
 
 		// Z offset used to place walkers behind the door frame outside and restore them when they
 		// come in.

@@ -158,7 +158,7 @@ public class CoffeeShop : Room
 		// counter.
 		if ( (stateMan.FirstAdventure && !((bool) roomState["talkedToOldBeard"])) || ((bool) stateMan.VisitedScenes["TheForest"])) {
 			// Place the map
-			map = Instantiate(mapPrefab) as Map;
+			map = Instantiate(mapPrefab);
 			map.Hide();
 			if ((bool)stateMan.VisitedScenes["TheForest"]) {
 				StartCoroutine(Scene_ConclusionNarrative());

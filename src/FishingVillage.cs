@@ -157,8 +157,8 @@ public class FishingVillage : Room {
 		if (hasTalkedToOldBeard || !stateMan.FirstAdventure) {
 			// Prefab fields are replaced by their scene instances; later code relies on these
 			// fields holding the instances.
-			seagullFlock = Instantiate(seagullFlock) as Prop;
-			whale = Instantiate(whale) as Prop;
+			seagullFlock = Instantiate(seagullFlock);
+			whale = Instantiate(whale);
 			
 			sun.Y += 120f;
 			
@@ -232,9 +232,9 @@ public class FishingVillage : Room {
 				StartCoroutine(EnterFromCredits());
 			}
 		} else if (stateMan.FirstAdventure && !(bool) roomState["didMapNarrative"]) {
-			bottle = Instantiate(bottle) as Bottle;
-			map = Instantiate(map) as Map;
-			texDXGradient = Instantiate(texDXGradient) as GameObject;
+			bottle = Instantiate(bottle);
+			map = Instantiate(map);
+			texDXGradient = Instantiate(texDXGradient);
 			StartCoroutine(Scene_MapNarrative());
 		} else {
 			boat.SetSailsDown();
@@ -380,7 +380,7 @@ public class FishingVillage : Room {
 			seabirdXPositions[i] = seabirdXPositions[i - 1] + xRange;
 		}
 		// The last bird mirrors the first, pulled inward from the right edge by 0..100 units.
-		seabirdXPositions[numSeabirds - 1] = seabirdBounds.max.x - 0.5f * xRange - Mathf.Abs(PositionModifier());;
+		seabirdXPositions[numSeabirds - 1] = seabirdBounds.max.x - 0.5f * xRange - Mathf.Abs(PositionModifier());
 		
 		// Inner birds jitter by -100..100 after the chain is built, so the offsets do not
 		// accumulate along the row.
@@ -391,11 +391,11 @@ public class FishingVillage : Room {
 		seabirds = new Seabird[numSeabirds];
 		for (int i = 0; i < numSeabirds; i++) {
 			if (i == 0) {
-				seabirds[i] = (Seabird) Instantiate(seabirdPrefab, new Vector3(seabirdXPositions[i], RandomSeabirdY(), seabirdZ), Quaternion.identity);
+				seabirds[i] = Instantiate(seabirdPrefab, new Vector3(seabirdXPositions[i], RandomSeabirdY(), seabirdZ), Quaternion.identity);
 			} else {
 				// Each bird is 10 units deeper than the previous one, so no two seabirds share a Z
 				// and their draw order is stable.
-				seabirds[i] = (Seabird) Instantiate(seabirdPrefab, new Vector3(seabirdXPositions[i], RandomSeabirdY(), seabirds[i - 1].Z + 10f), Quaternion.identity);
+				seabirds[i] = Instantiate(seabirdPrefab, new Vector3(seabirdXPositions[i], RandomSeabirdY(), seabirds[i - 1].Z + 10f), Quaternion.identity);
 			}
 			seabirds[i].SetMovementBounds(seabirdBounds);
 			seabirds[i].LocalScale = new Vector3(seabirdScale, seabirdScale, 1f);

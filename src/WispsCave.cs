@@ -438,12 +438,12 @@ public class WispsCave : Room
 
     protected override IEnumerator EnterNarrative()
     {
-        yield return base.StartCoroutine(base.EnterNarrative());
+        yield return StartCoroutine(base.EnterNarrative());
     }
 
     protected override IEnumerator ExitNarrative()
     {
-        yield return base.StartCoroutine(base.ExitNarrative());
+        yield return StartCoroutine(base.ExitNarrative());
     }
 
     #endregion
@@ -624,7 +624,7 @@ public class WispsCave : Room
     /// </summary>
     private void MoveWispToUILayer(Wisp wisp)
     {
-        if (wisp.Layer != 5 || (UnityEngine.Object)wisp.Parent == (UnityEngine.Object)null)
+        if (wisp.Layer != 5 || wisp.Parent == null)
         {
             wisp.SetParent(maskRightTransform);
             wisp.Layer = 5;
