@@ -349,7 +349,7 @@ public class Actor : Prop {
 		
 		// Skips the set, and any forced update, when the bool already has the value.
 		if (animator.GetBool(boolHash) != value) {
-			animator.SetBool(Animator.StringToHash(boolName), value);
+			animator.SetBool(boolHash, value);
 			
 			if (updateImmediately) {
 				UpdateAnimator();

@@ -52,11 +52,11 @@ public class Chicken : Actor {
 			return numEggsLayed;
 		}
 		set {
-			if (value <= 5) {
+			if (value <= maxEggs) {
 				numEggsLayed = value;
 			}
 			else {
-				numEggsLayed = 5;
+				numEggsLayed = maxEggs;
 			}
 		}
 	}
@@ -207,7 +207,7 @@ public class Chicken : Actor {
 
 		// Taps only count while fewer than 5 eggs have been laid, and the counter resets when an
 		// egg is laid.
-		if (!warpZoneChicken && numEggsLayed < 5) {
+		if (!warpZoneChicken && numEggsLayed < maxEggs) {
 			numTaps++;
 			if (numTaps == tapsToLayEgg) {
 				LayEgg();

@@ -208,15 +208,15 @@ public class ChickenShed : Room
             if (Random.Range(0,2) == 0)
             {
                 // X jitters within plus or minus 100 of the zone; for example, zone -655 gives
-                // -755 to -655, since Random.Range with floats can return the upper bound.
-                chickens[i] = (Chicken)Instantiate(chickenPrefab, new Vector3(chickenXZoneValue + Random.Range(xModifierMin, xModifierMax), -569, chickenFrontBackZ), Quaternion.identity);
+                // -755 to -555, since Random.Range with floats can return the upper bound.
+                chickens[i] = Instantiate(chickenPrefab, new Vector3(chickenXZoneValue + Random.Range(xModifierMin, xModifierMax), -569, chickenFrontBackZ), Quaternion.identity);
                 
                 chickenFrontBackZ += 10;
             }
             // 50% chance chicken is "placed" behind the wheelbarrow
             else
             {
-                chickens[i] = (Chicken)Instantiate(chickenPrefab, new Vector3(chickenXZoneValue + Random.Range(xModifierMin, xModifierMax), -534, chickenBackFrontZ), Quaternion.identity);
+                chickens[i] = Instantiate(chickenPrefab, new Vector3(chickenXZoneValue + Random.Range(xModifierMin, xModifierMax), -534, chickenBackFrontZ), Quaternion.identity);
                 
                 chickenBackFrontZ += 10;
             }
@@ -235,7 +235,7 @@ public class ChickenShed : Room
         {
             // "Instantiate" the drop using position saved in current save point
             // only show drop animation without SFX
-            Chick currentChick = (Chick)Instantiate(chickPrefab, Chick.EggPositions[i], Quaternion.identity);
+            Chick currentChick = Instantiate(chickPrefab, Chick.EggPositions[i], Quaternion.identity);
             currentChick.playDropSound = false;
         }
     }
@@ -255,7 +255,7 @@ public class ChickenShed : Room
             chickXZones.RemoveAt(chickSelection);
             
             // "Instantiate" hatched chicks
-            Chick currentChick = (Chick)Instantiate(chickPrefab, new Vector3(chickXModifier, chickPosition.y - 75, chickPosition.z - 50), Quaternion.identity);
+            Chick currentChick = Instantiate(chickPrefab, new Vector3(chickXModifier, chickPosition.y - Chicken.chickYOffset, chickPosition.z - Chicken.chickZOffset), Quaternion.identity);
             currentChick.SetHatched();
         }
     }

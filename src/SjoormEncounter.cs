@@ -2677,7 +2677,7 @@ public class SjoormEncounter : Room
 			hastyBeard.Show();
 			// This is the same position as hastyBeardStandWaypoint, where the jump off the rock
 			// begins.
-			hastyBeard.Position2D = new Vector2(264.5f, -68f);
+			hastyBeard.Position2D = hastyBeardStandWaypoint;
 			StartCoroutine(camera.PanAndZoomTo(cameraNarrativeEndWaypoint, camera.NormalZoomSize, zoomInTime, burlyCurves.EaseInOut));
 			starsOriginalPosition.y += cameraNarrativeEndWaypoint.y;
 			starsExtensionOriginalPosition.y += cameraNarrativeEndWaypoint.y;
