@@ -524,7 +524,7 @@ public class TheDraug : Room
             brothersBeard[i].Layer = 9;
         }
 
-        // Draug's listener is disabled here and never re-enabled in the shown code, so a second
+        // Draug's listener is disabled here and never re-enabled in this class, so a second
         // race in the same load would need it turned back on.
         draugTouch.enabled = false;
 
@@ -783,8 +783,8 @@ public class TheDraug : Room
 
         yield return StartCoroutine(dxMan.WaitForLineToFinish());
 
-        // Hasty is slowed to a quarter speed for the drift. Line 797 copies steady's speed back to
-        // him.
+        // Hasty is slowed to a quarter speed for the drift. Once time has passed, he is given
+        // steady's speed again.
         hastyBeard.MoveSpeed *= 0.25f;
         yield return StartCoroutine(hastyBeard.WalkTo(new Vector2(hastyBeard.X + 30.25f, hastyBeard.Y), burlyCurves.EaseInOut));
 
@@ -846,8 +846,8 @@ public class TheDraug : Room
             draugRevealDX = new string[7];
             {
                 draugRevealDX[0] = "DRRP_0001";
-                // The placeholder keeps indices 2 to 6 matching the first-visit array. Line 862
-                // skips index 1 on revisits.
+                // The placeholder keeps indices 2 to 6 matching the first-visit array. Index 1 is
+                // said only on a first visit.
                 draugRevealDX[1] = "Unused"; // so the array is the same size as in the not-revisited scenario
                 draugRevealDX[2] = "DRRP_0002";
                 draugRevealDX[3] = "DRRP_0003";

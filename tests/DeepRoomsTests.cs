@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 22–24: Leviathan Encounter, The Udrost and The Maelstrom, each played from its start to Sjoorm Encounter (the Leviathan's on to the forest).</summary>
+/// <summary>Leviathan Encounter, The Udrost and The Maelstrom, each played from its start to Sjoorm Encounter (the Leviathan's on to the forest).</summary>
 public class DeepRoomsTests {
 	static bool Visited(string path) { return (bool)Play.State.VisitedPaths[path]; }
 	static bool SjoormStart(string key) { return (bool)Play.State.GetValue("SjoormEncounter", key); }

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 20 (Troll Island) and job 21 (Wisps Cave).</summary>
+/// <summary>Troll Island and Wisps Cave.</summary>
 public class IslandRoomsTests {
 	static Func<bool> Room(string room, string key) {
 		return () => (bool)Play.State.GetRoomState(room)[key] && BurlyEngine.Manager.InputManager.InputActive;

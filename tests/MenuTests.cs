@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 2 (main menu), job 4 (language), job 5 (pause menu), job 6 (dialogue).</summary>
+/// <summary>The main menu, language, the pause menu, and dialogue.</summary>
 public class MenuTests {
 	[Fact]
 	public void NewAdventureSetsOffForTheVillageAndContinueReturnsToTheSavedRoom() {

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 18 (The Draug) and job 19 (The Kraken).</summary>
+/// <summary>The Draug and The Kraken.</summary>
 public class SeaRoomsTests {
 	[Fact]
 	public void DraugHeldBackUntilTheBrothersLeadWinsTheRaceAndGoesToTheMaelstrom() {

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 12 to 15: the Coffee Shop, the Bakery, the Blacksmithery and the Chicken Shed, each booted as the start boots it.</summary>
+/// <summary>The Coffee Shop, the Bakery, the Blacksmithery and the Chicken Shed, each booted as the start boots it.</summary>
 public class ShopRoomsTests {
 	static void Talk(Play play, int lines) {
 		for (int i = 0; i < lines; i++) play.Do("key Space", "wait 3");

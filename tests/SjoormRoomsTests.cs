@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 27: Sjoorm Encounter, joined as The Mermaids' barrels ending joins it, to the Coffee Shop and the book.</summary>
+/// <summary>Sjoorm Encounter, joined as The Mermaids' barrels ending joins it, to the Coffee Shop and the book.</summary>
 public class SjoormRoomsTests {
 	[Fact]
 	public void AboveOnTheBarrelsMeetsSjoormReachesTheForestAndTheShopGivesTheBook() {

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 1 (start), job 3 (save and restore), job 8 (debug keys), job 10 (touch).</summary>
+/// <summary>The start, save and restore, the debug keys, and touch.</summary>
 public class StartTests {
 	[Fact]
 	public void StartBootsTheEngineSetsTheLanguageAndLoadsTheMainMenu() {

@@ -1,7 +1,7 @@
 using Steamworks;
 using Xunit;
 
-/// <summary>Job 7: achievements in a Steam build, through the Steam stand-in.</summary>
+/// <summary>Achievements in a Steam build, through the Steam stand-in.</summary>
 public class SteamTests {
 	[Fact]
 	public void AnAchievementWhosePathIsRecordedUnlocksOnceAndAFailedStoreIsRetried() {

@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>Jobs 25 and 26: The Mermaids and The Seals, each played from its start to Sjoorm Encounter.</summary>
+/// <summary>The Mermaids and The Seals, each played from its start to Sjoorm Encounter.</summary>
 public class UnderwaterRoomsTests {
 	[Fact]
 	public void MermaidsShieldHeldWideSailsToTheLastMermaidAndTheMenDive() {

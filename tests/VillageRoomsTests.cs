@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 11 (Fishing Village) and job 28 (Credits), played from the start.</summary>
+/// <summary>Fishing Village and Credits, played from the start.</summary>
 public class VillageRoomsTests {
 	static GameObject Slide(int i) { return GameObject.Find("room_Credits/slides" + i); }
 	static string Heading(int i) { return Slide(i).transform.Find("heading").GetComponent<TextMeshPro>().text; }

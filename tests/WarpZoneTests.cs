@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 9: the Warp Zone, one chicken a destination.</summary>
+/// <summary>The Warp Zone, one chicken a destination.</summary>
 public class WarpZoneTests {
 	[Fact]
 	public void TouchingAChickenFluttersItAndWarpsToItsRoomOnce() {

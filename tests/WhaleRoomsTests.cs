@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>Job 16 (Whale Interior) and job 17 (Whale Hatch), played from the start.</summary>
+/// <summary>Whale Interior and Whale Hatch, played from the start.</summary>
 public class WhaleRoomsTests {
 	[Fact]
 	public void MenMeetTheNymphsByTheFireGoThroughTheHatchAndBackThenWaitWithThemAndWakeOnTrollIsland() {
